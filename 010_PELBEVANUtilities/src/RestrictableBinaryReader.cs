@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace PELBEVAN.Utilities
+{
+    /// <summary>
+    /// <para>文字列を固定長のnull文字列仕様で読み書きが行える Binaryからの Reader。</para>
+    /// </summary>
+    public class RestrictableBinaryReader : BinaryReader
+    {
+        const byte NULL = 0;
+        Encoding encoding;
+
+        // エンコーディング未指定時は UTF-8 を既定値とする。
+        public RestrictableBinaryReader(Stream input) : base(input)
+        {
+            this.encoding = Encoding.UTF8;
+        }
+
+        public RestrictableBinaryReader(Stream input, Encoding encoding) : base(input, encoding)
+        {
+            this.encoding = encoding;
+        }
+
+        public RestrictableBinaryReader(Stream input, Encoding encoding, bool leaveOpen) : base(input, encoding, leaveOpen)
+        {
+            this.encoding = encoding;
+        }
+
+        [System.Diagnostics.Contracts.Pure]
+        public override string ReadString()
+        {
+            // The base length-prefixed form is blocked so strings can only be read with a fixed
+            // width.
+            throw new InvalidOperationException();
+        }
+
+        [System.Diagnostics.Contracts.Pure]
+        public string ReadString(int length)
+        {
+            // Only zero is rejected; a negative length is passed on to ReadBytes, which throws.
+            if (length == 0)
+                throw new ArgumentOutOfRangeException();
+
+            byte[] readBytes = this.ReadBytes(length);
+
+            // The NULL check looks for a single zero byte, which suits UTF-8 but would cut a
+            // UTF-16 string at its first ASCII character.
+            int nullDetectedIndex = Array.IndexOf(readBytes, NULL);
+
+            // NULL文字が見つかった場合は、それ以降を切り捨ててデコードする。
+            string result;
+            if (nullDetectedIndex < 0)
+            {
+                result = encoding.GetString(readBytes);
+            }
+            else
+            {
+                // Everything after the first NULL is discarded, including any non-zero padding.
+                result = encoding.GetString(readBytes, 0, nullDetectedIndex);
+            }
+
+            return result;
+        }
+    }
+}
