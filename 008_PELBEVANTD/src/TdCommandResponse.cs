@@ -37,12 +37,12 @@ namespace PELBEVAN.TD
 
                         ControlChar firstChar = (ControlChar)responseBytes[0];
 
-                        if (firstChar == ControlChar.Nak)
+                        if (firstChar == ControlChar.NAK)
                         {
                                 throw new TdCommandNakException();
                         }
 
-                        if (firstChar != ControlChar.Ack)
+                        if (firstChar != ControlChar.ACK)
                         {
                                 throw new TdCommandResponseException($"Unknown mark:0x{((int)firstChar):x2}");
                         }

@@ -249,7 +249,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
             // The return code is checked here instead of through Test, so that a read timeout can
             // be told apart from other errors.
             SIUSBXP.SI_ERROR_CODE returnCode = SIUSBXP.SI_Read(this.handle, buffer, (uint)bytesToRead, out rxd, IntPtr.Zero);
-            if (returnCode == SIUSBXP.SI_ERROR_CODE.SUCCESS)
+            if (returnCode == SIUSBXP.SI_ERROR_CODE.Success)
             {
                 byteData = buffer[0];
                 return true;

@@ -21,14 +21,14 @@ namespace PELBEVAN.IO.Ports.UsbExpress
         public static void Test(SIUSBXP.SI_ERROR_CODE errorCode)
         {
             // Every code other than SUCCESS becomes an exception that carries the code.
-            if (errorCode != SIUSBXP.SI_ERROR_CODE.SUCCESS) { throw new UsbExpressDeviceException(errorCode); }
+            if (errorCode != SIUSBXP.SI_ERROR_CODE.Success) { throw new UsbExpressDeviceException(errorCode); }
         }
 
         public static bool TestForAsync(SIUSBXP.SI_ERROR_CODE errorCode)
         {
             // Lets an overlapped call report whether it finished at once (true) or is still
             // pending (false).
-            if (errorCode == SIUSBXP.SI_ERROR_CODE.SUCCESS) { return true; }
+            if (errorCode == SIUSBXP.SI_ERROR_CODE.Success) { return true; }
             if (errorCode == SIUSBXP.SI_ERROR_CODE.IoPending) { return false; }
 
             // Any other code is raised as an error.
