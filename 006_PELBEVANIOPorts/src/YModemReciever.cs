@@ -244,7 +244,7 @@ namespace PELBEVAN.IO.Ports
                     this.Send(Control.ACK);
                     break;
                 }
-                var dtStrings = Encoding.ASCII.GetString(blockData).Split(new char[] { ' ', '\0' });
+                var dtStrings = Encoding.UTF8.GetString(blockData).Split(new char[] { ' ', '\0' });
 
                 var fileName = dtStrings[0];
                 if (string.IsNullOrEmpty(fileName))

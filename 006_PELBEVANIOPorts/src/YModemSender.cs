@@ -14,6 +14,8 @@ namespace PELBEVAN.IO.Ports
 {
     public class YModemSender : YModemBase
     {
+        private const int MaxTryCount = 10;
+
         public YModemSender(ISerialPort iSerialWriterReader, IProgress<XModemProgressInfo> iProgress = null) : base(iSerialWriterReader, iProgress) { }
 
         public void Start(string filePath)
@@ -77,6 +79,7 @@ namespace PELBEVAN.IO.Ports
             int tryCount = 0;
             do
             {
+                if (tryCount++ == MaxTryCount) throw new XModemRetryOverException();
                 this.CheckCancel();
                 this.Send(block);
                 var data2 = this.RecieveControl();
