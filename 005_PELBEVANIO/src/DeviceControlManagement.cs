@@ -334,7 +334,7 @@ namespace PELBEVAN.IO
         {
             if (eventType == DeviceChange.DeviceArrival)
             {
-                string deviceName = DeviceManagement.PickupDeviceName(eventData);
+                string deviceName = DeviceEventManager.PickupDeviceName(eventData);
 
                 // 受信したGUIDの一致確認
                 if (!HasValidDeviceInterfaceGuid(deviceName))
@@ -354,7 +354,7 @@ namespace PELBEVAN.IO
             }
             else if (eventType == DeviceChange.DeviceRemoveComplete)
             {
-                string deviceName = DeviceManagement.PickupDeviceName(eventData);
+                string deviceName = DeviceEventManager.PickupDeviceName(eventData);
 
                 // 受信したGUIDの一致確認
                 if (!HasValidDeviceInterfaceGuid(deviceName))
