@@ -46,7 +46,8 @@ namespace PELBEVAN.IO
             // The window has already been created and shown when this runs, so a GUID string that
             // does not parse throws FormatException after that.
             this.deviceInterfaceGuid = new System.Guid(deviceInterfaceGuidString);
-            this.pairentHandle = pairentHandle;
+            // With no parent handle, notifications are registered for the window created above.
+            this.pairentHandle = (deviceEventWindow != null) ? new WindowInteropHelper(deviceEventWindow).Handle : pairentHandle;
             this.pairentHandleType = pairentType;
         }
 
