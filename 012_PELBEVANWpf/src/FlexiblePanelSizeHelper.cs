@@ -57,11 +57,10 @@ namespace PELBEVAN.Wpf
             get => itemsCount;
             set
             {
-                _ = SetProperty(ref itemsCount, value);
-                // Runs after SetProperty has raised PropertyChanged, so the layout pass triggered
-                // by that notification still uses the old table; the new table is used from the
-                // next change onward.
+                // The table is rebuilt before SetProperty raises PropertyChanged, so the layout
+                // pass triggered by that notification already uses the new count.
                 UpdateContentAspectRatioTable(value);
+                _ = SetProperty(ref itemsCount, value);
             }
         }
         public int NumberOfColumns { get => numberOfColumns; set => SetProperty(ref numberOfColumns, value); } // XAMLからバインドするので set; が必要
