@@ -126,8 +126,8 @@ namespace PELBEVAN.Wpf
         /// <returns>押されたボタン</returns>
         public static MessageBoxResult Show(string message, string caption, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult)
         {
-            // アクティブなウインドウをオーナーにする
-            var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive);
+            // アクティブなウインドウ (無ければメインウインドウ) をオーナーにする
+            var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive) ?? Application.Current?.MainWindow;
             var messageBox = new CustomMessageBox(owner)
             {
                 Message = message,
