@@ -46,7 +46,8 @@ namespace PELBEVAN.IO
             // The window has already been created and shown when this runs, so a GUID string that
             // does not parse throws FormatException after that.
             this.deviceInterfaceGuid = new System.Guid(deviceInterfaceGuidString);
-            this.pairentHandle = pairentHandle;
+            // With no parent handle, notifications are registered for the window created above.
+            this.pairentHandle = (deviceEventWindow != null) ? new WindowInteropHelper(deviceEventWindow).Handle : pairentHandle;
             this.pairentHandleType = pairentType;
         }
 
@@ -334,7 +335,7 @@ namespace PELBEVAN.IO
         {
             if (eventType == DeviceChange.DeviceArrival)
             {
-                string deviceName = DeviceManagement.PickupDeviceName(eventData);
+                string deviceName = DeviceEventManager.PickupDeviceName(eventData);
 
                 // 受信したGUIDの一致確認
                 if (!HasValidDeviceInterfaceGuid(deviceName))
@@ -354,7 +355,7 @@ namespace PELBEVAN.IO
             }
             else if (eventType == DeviceChange.DeviceRemoveComplete)
             {
-                string deviceName = DeviceManagement.PickupDeviceName(eventData);
+                string deviceName = DeviceEventManager.PickupDeviceName(eventData);
 
                 // 受信したGUIDの一致確認
                 if (!HasValidDeviceInterfaceGuid(deviceName))
