@@ -8,6 +8,14 @@ namespace PELBEVAN.TD
 {
     public class DummyTdDevice : ITdDevice
     {
+        /// <summary>
+        /// The device list of the /NoDevice mode: one dummy device.
+        /// </summary>
+        public static ITdDevice[] EnumerateDevices()
+        {
+            return new ITdDevice[] { new DummyTdDevice() };
+        }
+
         public int ReadTimeout { get; set; }
         public override string ToString()
         {

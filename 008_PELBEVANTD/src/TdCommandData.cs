@@ -63,5 +63,18 @@ namespace PELBEVAN.TD
                         }
                         return sum;
                 }
+
+                /// <summary>
+                /// 32-bit byte sum; the uint addition wraps like Sum's byte addition.
+                /// </summary>
+                internal static uint Sum4(byte[] data)
+                {
+                        uint sum = 0;
+                        foreach (var b in data)
+                        {
+                                sum += b;
+                        }
+                        return sum;
+                }
         }
 }

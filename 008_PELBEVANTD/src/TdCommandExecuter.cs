@@ -47,7 +47,7 @@ namespace PELBEVAN.TD
                                         throw new ArgumentException();
                                 }
 
-                                this.Execute(CommandId4.WriteSerialInterfaceParameter, parameter);
+                                this.Execute(CommandId4.BaudRate, parameter);
                                 baudRate = value;
                         }
                 }
@@ -343,7 +343,7 @@ namespace PELBEVAN.TD
 
                         //4. execute firmUpdateExecute
                         System.Threading.Thread.Sleep(1000);
-                        this.Execute(CommandId4.FirmUpdateExecute);
+                        this.Execute(CommandId4.PanaExecuteUpdate);
                 }
 
                 /// <summary>
