@@ -60,6 +60,9 @@ namespace Tests.Support
         /// <summary>Files received by YModem, in order.</summary>
         public List<KeyValuePair<string, byte[]>> Received { get; } = new List<KeyValuePair<string, byte[]>>();
 
+        /// <summary>Every byte the device has read, raw data included.</summary>
+        public List<byte> Wire { get; } = new List<byte>();
+
         /// <summary>The last fault of the device side, if any.</summary>
         public Exception Error { get; private set; }
 
@@ -88,7 +91,7 @@ namespace Tests.Support
             {
                 try
                 {
-                    var b = this.port.ReadByte();
+                    var b = this.ReadByte();
                     if (b == '#') this.line.Clear();
                     if (b != '\r') { this.line.Append((char)b); continue; }
                     if (this.line.Length == 0 || this.line[0] != '#') continue;
@@ -125,6 +128,13 @@ namespace Tests.Support
             if (this.Uploads.Contains(request.Command)) this.ReceiveBatch();
         }
 
+        private int ReadByte()
+        {
+            var b = this.port.ReadByte();
+            lock (this.Wire) this.Wire.Add((byte)b);
+            return b;
+        }
+
         private void Write(string text) => this.port.Write(Encoding.ASCII.GetBytes(text));
 
         private void Write(byte b) => this.port.Write(b);
@@ -136,7 +146,7 @@ namespace Tests.Support
             var deadline = DateTime.UtcNow + Patience;
             while (true)
             {
-                try { return (byte)this.port.ReadByte(); }
+                try { return (byte)this.ReadByte(); }
                 catch (SerialReadTimeoutException)
                 {
                     if (this.stopped || DateTime.UtcNow > deadline) throw new TimeoutException("YModem: no answer");
