@@ -1,3 +1,4 @@
+// Test stand-in for the TD device on the far end of an InMemoryPort (the USB device is not rebuilt).
 using System;
 using System.Collections.Generic;
 using System.IO;
