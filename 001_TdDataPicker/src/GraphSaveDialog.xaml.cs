@@ -7,6 +7,9 @@ namespace TdDataPicker
     /// </summary>
     public partial class GraphSaveDialog : Window
     {
+        /// <summary>
+        /// The folder button handler does nothing yet, so the dialog only offers OK and Cancel.
+        /// </summary>
         public GraphSaveDialog()
         {
             // Loads the markup and hooks up folderSelectButton_Click; named buttons are null until

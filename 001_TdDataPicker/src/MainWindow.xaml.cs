@@ -25,57 +25,6 @@ namespace TdDataPicker {
     /// MainWindow.xaml の相互作用ロジック
     /// </summary>
     public partial class MainWindow : BaseWindow, INotifyPropertyChanged {
-        SystemMenu systemMenu;
-
-        bool VersionCheckResult;
-        ITdDevice targetDevice;
-        string usbSerialOfTargetDevice;
-        TdMemo memo;
-
-        /// <summary>
-        /// Created on the UI thread in the constructor, so Progress&lt;T&gt; posts each report back
-        /// to that thread and worker-side loads can update the taskbar.
-        /// </summary>
-        System.Progress<double> progress;
-
-        Tdd.TdDataPicker dataPicker;
-
-        bool deviceSelectionIsAvailable;
-        bool deviceIsAvailable;
-        bool dataIsAvailable;
-
-        // テストモード用のダミー装置
-        bool isDummyDeviceMode;
-
-        public ITdDevice[] Devices { get; private set; }
-
-        /// <summary>
-        /// Setting the device recomputes VersionCheckResult and DeviceIsAvailable. It also caches
-        /// the USB serial so a later removal notice can be matched against it.
-        /// </summary>
-        ITdDevice TargetDevice {         
-            get => targetDevice;
-            set {
-                targetDevice = value;
-
-                if (value != null) {
-                    VersionCheckResult = CheckVersion(value);
-                    usbSerialOfTargetDevice = value.UsbSerial;
-
-                } else {
-                    VersionCheckResult = false;
-                    usbSerialOfTargetDevice = null;
-                }
-
-                DeviceIsAvailable = VersionCheckResult;
-            }
-        }
-
-        DeviceEventManager deviceEventManager = null;
-
-        TaskScheduler uiTaskScheduler = null;
-        public bool offlineMode = false;
-
         double scaleX = 1.0;
         double scaleY = 1.0;
 
@@ -142,77 +91,12 @@ namespace TdDataPicker {
 
         #endregion
 
-        void PrepareTestMode() {
-            testButton.Visibility = System.Windows.Visibility.Visible;
-        }
-
         /// <summary>
         /// Calls to this method are removed from builds without DEBUG defined.
         /// </summary>
         [System.Diagnostics.Conditional("DEBUG")]
         void EnableHiddenButtons() {
             debugButtonsStackPanel.Visibility = System.Windows.Visibility.Visible;
-        }
-
-        /// <summary>
-        /// Only null and device availability are checked here.
-        /// </summary>
-        static bool CheckVersion(ITdDevice device) {
-
-            if (device == null)
-                return false;
-
-            if (!device.IsAvailable)
-                return false;               
-
-            return true;
-        }
-
-        // 装置の一覧を更新
-        void detectDevicesButton_Click(object sender, RoutedEventArgs e) {
-            DetectDevices();
-        }
-
-        /// <summary>
-        /// Turning selection off also turns off DeviceIsAvailable and, through it, DataIsAvailable.
-        /// Turning it on restores neither.
-        /// </summary>
-        bool DeviceSelectionIsAvailable {
-            get => this.deviceSelectionIsAvailable;
-            set {
-                deviceSelectionIsAvailable = value;
-
-                if (value == false) {
-                    DeviceIsAvailable = false;
-                }
-
-                devicesComboBox.IsEnabled = value;
-            }
-        }
-
-        bool DeviceIsAvailable {
-            get => this.deviceIsAvailable;
-            set {
-                deviceIsAvailable = value;
-
-                this.reloadButton.IsEnabled = value;
-
-                if(value == false) {
-                    DataIsAvailable = false;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Gates the tabs and the save-all button together.
-        /// </summary>
-        bool DataIsAvailable {
-            get => this.dataIsAvailable;
-            set {
-                dataIsAvailable = value;
-                tabControl.IsEnabled = value;
-                allSaveButton.IsEnabled = value;
-            }
         }
 
         private async void DetectDevices() {
@@ -229,7 +113,7 @@ namespace TdDataPicker {
 
                 if (isDummyDeviceMode) {
                     await Task.Run(() => {
-                        return Devices;
+                        return Devices = DummyTdDevice.EnumerateDevices();
                     });
                 } else {
                     // Devices is assigned without raising PropertyChanged, so the ComboBox binding
@@ -270,23 +154,6 @@ namespace TdDataPicker {
             // nothing loads.
             if (DeviceIsAvailable)
                 await Reload();
-        }
-
-        private async void devicesComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
-            TargetDevice = (ITdDevice)((ComboBox)sender).SelectedItem;
-
-            // DetectDevices keeps this false while it changes the selection, so loading is left to
-            // it and only the version message is shown here.
-            if (!DeviceSelectionIsAvailable) {
-
-                if(targetDevice != null && !VersionCheckResult) {
-                    CustomMessageBox.Show(Properties.Resources.VerionTooOld, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-                }
-                return;
-            }
-
-            await Reload();
-
         }
 
         /// <summary>
@@ -332,74 +199,6 @@ namespace TdDataPicker {
         }
 
         /// <summary>
-        /// The setter only hands the memo to the three views; they are redrawn separately by
-        /// calling Update.
-        /// </summary>
-        public TdMemo Memo {
-            get => memo;
-            private set {
-                memo = value;
-
-                // memoコンテンツの更新
-                indicatorValueListView.Memo = value;
-                graphView.Memo = value;
-                fileTargetView.Memo = value;
-            }
-        }
-
-        /// <summary>
-        /// Runs on a worker thread. It returns null when there is no target device, which leaves
-        /// the tabs disabled after Reload. A new picker is made on every load.
-        /// </summary>
-        TdMemo UpdateMemo() {
-            // 装置が指定されていない (読み直しが必要)
-            if (TargetDevice == null)
-                return null;
-
-            dataPicker = new Tdd.TdDataPicker(TargetDevice);
-
-            dataPicker.Load(progress);
-
-            try {
-                return new TdMemo(TargetDevice.UnitId, dataPicker.IndicatorValues, dataPicker.GraphDatas);
-
-            } catch {
-                throw;
-            }
-
-        }
-
-        private async void reloadButton_Click(object sender, RoutedEventArgs e) {
-            // 読み直し
-            await Reload();
-        }
-
-        /// <summary>
-        /// Writes to the current working directory, using the picker from the most recent load.
-        /// </summary>
-        private void allSaveButton_Click(object sender, RoutedEventArgs e) {
-            dataPicker.SaveToFiles(".");
-        }
-
-        enum TargetType {
-            Indicator,
-            Graph,
-        }
-
-        TargetType TabTarget {
-            get {
-                if (tabControl.SelectedIndex == 0) {
-                    return TargetType.Indicator;
-                }
-                return TargetType.Graph;
-            }
-        }
-
-        private void saveFolderSelectButton_Click(object sender, RoutedEventArgs e) {
-
-        }
-
-        /// <summary>
         /// D5 pads the ids to five digits. ShortName "AB", UnitId 7 and ids 3 and 120 give
         /// AB_7_IndicatorValue_00003-00120.csv.
         /// </summary>
@@ -414,41 +213,10 @@ namespace TdDataPicker {
             return $"{TargetDevice.ShortName}_{TargetDevice.UnitId}_IndicatorValue_{fromId:D5}-{toId:D5}.csv";
         }
 
-        /// <summary>
-        /// This runs on the UI thread, so the scheduler captured here posts to it. Device
-        /// notifications are registered only after this point.
-        /// </summary>
-        private void mainWindow_Loaded(object sender, RoutedEventArgs e) {
-            uiTaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
-
-            // システムメニューに「バージョン情報」メニューを追加
-            systemMenu = new SystemMenu(this);
-
-            systemMenu.AppendSeparator();
-            systemMenu.AppendMenu(TdDataPicker.Properties.Resources.AboutVersion + "(&V)", new Action(() => {
-                ShowVersionDialog();
-            }));
-
-            deviceEventManager = new DeviceEventManager(TdDevice.DeviceInterfaceGuid);
-            deviceEventManager.OnDeviceArrivalAction += DeviceEventManager_OnDeviceArrivalAction;
-            deviceEventManager.OnDeviceRemoveCompletAction += DeviceEventManager_OnDeviceRemoveCompletAction;
-        }
-
-        private void mainWindow_Closed(object sender, EventArgs e) {
-            deviceEventManager.Dispose();
-        }
-
         private string GetAppTitle() {
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var attributes = Attribute.GetCustomAttribute(assembly, typeof(System.Reflection.AssemblyTitleAttribute));
             return (attributes as System.Reflection.AssemblyTitleAttribute)?.Title;
-        }
-
-        private string GetAppVersion() {
-            var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var version = assembly.GetName().Version;
-            var ver = $"Ver. {version.Major}.{version.Minor}.{version.Build}";
-            return ver;
         }
 
         private string GetAppCompany() {
@@ -504,147 +272,6 @@ namespace TdDataPicker {
             dialog.ShowDialog();
         }
 
-        /// <summary>
-        /// The busy state is read back from MainGrid.IsEnabled rather than kept in a field, so
-        /// anything that enables MainGrid also ends it.
-        /// </summary>
-        bool InBusy {
-            get {
-                return !(MainGrid.IsEnabled);
-            }
-            set {
-                Cursor = value ?  Cursors.Wait: null;
-
-                MainGrid.IsEnabled = !value;
-                graphView.FormsPartsVisible = !value;
-                indicatorValueListView.FormsPartsVisible = !value;
-
-                watingGrid.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
-            }
-        }
-
-        /// <summary>
-        /// Broadcasts that are not device interfaces are ignored.
-        /// </summary>
-        private void DeviceEventManager_OnDeviceArrivalAction(object obj) {
-
-            var data = obj as DEV_BROADCAST_DEVICEINTERFACE_1;
-            if (data == null)
-                return;
-
-            var deviceInterface = new DeviceInterface(data);
-
-            Trace.WriteLine($"DeviceArrival:{deviceInterface}");
-
-            OnDeviceChange(deviceInterface);
-        }
-
-        private async void DeviceEventManager_OnDeviceRemoveCompletAction(object obj) {
-
-            var data = obj as DEV_BROADCAST_DEVICEINTERFACE_1;
-            if (data == null)
-                return;
-
-            var deviceInterface = new DeviceInterface(data);
-
-            Trace.WriteLine($"DeviceRemoveComplet:{deviceInterface}");
-
-            // Compared with the serial cached by the TargetDevice setter.
-            if (deviceInterface.Serial == usbSerialOfTargetDevice) {
-                // 仕掛かり中であれば、切断エラーとする
-                if (InBusy) {
-
-                    var task = new Task(() => {
-                        CustomMessageBox.Show(Properties.Resources.TargetInUseDisconnected, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-
-                        taskBarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
-                    });
-
-                    // Started on the UI scheduler captured in Loaded, so the message box and
-                    // taskbar are touched on the UI thread.
-                    task.Start(uiTaskScheduler);
-
-                    await task;
-
-                    return;
-                }
-            }
-
-            OnDeviceChange(deviceInterface);
-        }
-
-        /// <summary>
-        /// Notices that arrive while offline or during a load are dropped, and devices are not
-        /// re-enumerated for them later.
-        /// </summary>
-        private void OnDeviceChange(DeviceInterface deviceInterface) {
-            Trace.WriteLine($"classGuid:{deviceInterface.Raw.classGuid}");
-            Trace.WriteLine($"deviceType:{deviceInterface.Raw.deviceType}");
-            Trace.WriteLine($"name:" + deviceInterface.Raw.name);
-
-            // オフラインモードの場合は実機を必要としない
-            if (OfflineMode)
-                return;
-
-            // ロード中は更新しない
-            if (InBusy)
-                return;
-
-            // 装置を更新
-            DetectDevices();
-        }
-
-        public class DeviceInterface {
-            public string Class { get; private set; }
-            public string Vid { get; private set; }
-            public string Pid { get; private set; }
-            public string Serial { get; private set; }
-            public Guid Guid { get; private set; }
-            public DEV_BROADCAST_DEVICEINTERFACE_1 Raw { get; private set; }
-
-
-            protected DeviceInterface() {
-
-            }
-
-            public DeviceInterface(DEV_BROADCAST_DEVICEINTERFACE_1 rawDeviceInterface) {
-                Raw = rawDeviceInterface;
-                _Parse(rawDeviceInterface.name);
-            }
-
-            /// <summary>
-            /// Expects a device interface path such as \\?\USB#VID_1234&amp;PID_5678#SN01#{guid},
-            /// which gives Class "USB", Vid "VID_1234", Pid "PID_5678" and Serial "SN01". Fewer '#'
-            /// or '&amp;' parts throw IndexOutOfRangeException, and a bad last part throws from the
-            /// Guid constructor.
-            /// </summary>
-            private void _Parse(string text) {
-                var items = text.Split('#');
-                var vs = items[1].Split('&');
-
-                Class = items[0].TrimStart('\\', '?');
-                Vid = vs[0];
-                Pid = vs[1];
-                Serial = items[2];
-                Guid = new Guid(items[3]);
-            }
-
-            /// <summary>
-            /// Objects built here have no Raw data.
-            /// </summary>
-            public static DeviceInterface Parse(string text) {
-                var obj = new DeviceInterface();
-
-                obj._Parse(text);
-
-                return obj;
-            }
-
-            public override string ToString() {
-                return $"Class={Class}, Vid={Vid}, Pid={Pid}, Serial={Serial}, Guid={Guid}";
-            }
-        };
-
 
         public double ScaleX {
             get => scaleX;
@@ -654,44 +281,6 @@ namespace TdDataPicker {
         public double ScaleY {
             get => scaleY;
             set => SetProperty(ref scaleY, value);
-        }
-
-        /// <summary>
-        /// The loop has no exit, so the await ends and InBusy is cleared only when DownloadLoopTest
-        /// throws.
-        /// </summary>
-        private async void testButton_Click(object sender, RoutedEventArgs e) {
-            InBusy = true;
-
-            try { 
-                Task task = Task.Run(() => {
-                    while (true) {
-                        TargetDevice.DownloadLoopTest(progress);
-                    }
-                } );
-
-                await task;
-
-            } finally {
-
-                InBusy = false;
-            }
-        }
-
-        public bool OfflineMode {
-            get => offlineMode;
-            set {
-                offlineMode = value;
-
-                ChangeOfflineMode(value);
-            }
-        }
-
-        private void offlineCheckBox_Click(object sender, RoutedEventArgs e) {
-            if(!(sender is System.Windows.Controls.CheckBox checkBox))
-                return;
-
-            OfflineMode = checkBox.IsChecked == true;
         }
 
         /// <summary>
@@ -713,6 +302,7 @@ namespace TdDataPicker {
                 Memo = TdMemo.Empty;
 
                 tabControl.IsEnabled = true;
+                fileTargetView.OfflineMode = true;
                 groupBox.IsEnabled = false;
                 tabControl.SelectedIndex = -1;
 
@@ -729,6 +319,7 @@ namespace TdDataPicker {
                 Memo.GraphLoaded -= Memo_GraphLoaded;
 
                 tabControl.IsEnabled = false;
+                fileTargetView.OfflineMode = false;
                 indicatorListTab.IsEnabled = true;
                 graphTab.IsEnabled = true;
                 groupBox.IsEnabled = true;

@@ -8,7 +8,7 @@ namespace TdDataPicker
 	/// <summary>
 	/// Row view of one graph. Number is its 1-based position in TdMemo.Graph.
 	/// </summary>
-	public class GraphInfo
+	public partial class GraphInfo
 	{
 		public GraphInfo(int number)
 		{

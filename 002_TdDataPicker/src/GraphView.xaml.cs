@@ -100,8 +100,8 @@ namespace TdDataPicker
                     var bottoms = new List<double>();
                     foreach (var row in graphData.DataRows)
                     {
-                        peaks.Add(row.Peak);
-                        bottoms.Add(row.Bottom);
+                        peaks.Add((double)row.Peak);
+                        bottoms.Add((double)row.Bottom);
                     }
 
                     // Each series is drawn as a band from bottom to peak for every data row,

@@ -9,7 +9,7 @@ namespace TdDataPicker
 	/// <summary>
 	/// One row of the indicator list. A row starts selected only when its value is not over range.
 	/// </summary>
-	public class IndicatorValueInfo
+	public partial class IndicatorValueInfo
 	{
 		public IndicatorValueInfo(int number)
 		{
@@ -19,7 +19,7 @@ namespace TdDataPicker
 		public IndicatorValueInfo(int number, IndicatorValue indicatorValue) : this(number)
 		{
 			this.RawValue = indicatorValue;
-			this.IsSelected.Value = (Over.NoOver == indicatorValue.Over);
+			this.IsSelected.Value = (Over.No == indicatorValue.Over);
 			this.Id = indicatorValue.RecStatus.Id;
 			this.DateTime = indicatorValue.RecStatus.DateTime;
 			this.Mode = indicatorValue.RecMode.ToString();
@@ -35,7 +35,7 @@ namespace TdDataPicker
 			// When the compare status is not OK, the direction is derived from the limits. For
 			// example, with low 1.0, high 2.0 and value 0.5, the result is NgMinus. A value inside
 			// the limits throws, which stops the whole list from loading.
-			if (CompSts.Ok == indicatorValue.CompSts)
+			if (CompSts.OK == indicatorValue.CompSts)
 			{
 				// CompSts.OK = 0
 				this.CompareStatus = CompareStatus.Ok;
@@ -55,47 +55,14 @@ namespace TdDataPicker
 			this.Comment = indicatorValue.Comment;
 		}
 
-		public IndicatorValue RawValue { get; private set; }
-
-		public int Number { get; set; }
-		public int Id { get; set; }
-		public DateTime DateTime { get; set; }
-		public string Mode { get; set; }
-		public int Sensor { get; set; }
-		public int Work { get; set; }
-		public decimal Value { get; set; }
-		public string Unit { get; set; }
-		public string Hold { get; set; }
-		public decimal LowLimit { get; set; }
-		public decimal HighLimit { get; set; }
-		/// <summary>
-		/// Reads and writes the raw value directly. With the number-only constructor RawValue is
-		/// null, and this throws.
-		/// </summary>
-		public string Comment { get { return this.RawValue.Comment; } set { this.RawValue.Comment = value; } }
-		public ValueStatus ValueStatus { get; set; }
-		/// <summary>
-		/// Any status other than zero counts as over.
-		/// </summary>
-		public bool IsOver { get { return ValueStatus != 0; } }
-		public CompareStatus CompareStatus { get; set; }
-		public ReactiveProperty<bool> IsSelected { get; } = new ReactiveProperty<bool>();
-		public ReactiveProperty<bool> IsMinimum { get; } = new ReactiveProperty<bool>();
-		public ReactiveProperty<bool> IsMaximum { get; } = new ReactiveProperty<bool>();
 	}
 
 
 	/// <summary>
 	/// Compares rows by the named column. An unknown column name throws NotSupportedException.
 	/// </summary>
-	public class IndicatorValueSorter : IComparer
+	public partial class IndicatorValueSorter : IComparer
 	{
-		public IndicatorValueSorter(ListSortDirection direction, string sortMemberPath)
-		{
-			this.direction = direction;
-			this.sortMemberPath = sortMemberPath;
-		}
-
 		int IComparer.Compare(object x, object y)
 		{
 			IndicatorValueInfo info1 = x as IndicatorValueInfo;

@@ -29,6 +29,7 @@ namespace TdDataPicker
             // Bindings in the XAML resolve against this control's own properties, such as
             // Indicator, SensorNumbers and IndicatorsStatics.
             this.DataContext = this;
+            this.pointGraph.PointClick += this.pointGraph_PointClick;
         }
 
         /// <summary>
@@ -81,29 +82,6 @@ namespace TdDataPicker
         }
 
         /// <summary>
-        /// ポイントグラフの更新
-        /// </summary>
-        private void UpdatePointGraph()
-        {
-            // Where is deferred, so infos is evaluated again by each Select below and by
-            // GetValueUnit; all of them see the IsSelected state as it is at this call.
-            var infos = this.Memo.Indicator.Where(x => x.IsSelected.Value);
-
-            this.pointGraphValueIdList = infos.Select(x => x.Id).ToList();
-
-            // Values and pointGraphValueIdList are projected from the same filtered sequence, so
-            // index i of the graph and index i of the id list refer to the same value; keep both
-            // projections over one sequence.
-            this.pointGraph.Values = infos.Select(x => (double)x.Value).ToArray();
-
-            this.pointGraph.UpperLimit = this.Memo.IndicatorStatistics.UpperLimit;
-            this.pointGraph.LowerLimit = this.Memo.IndicatorStatistics.LowerLimit;
-            this.pointGraph.Average = this.Memo.IndicatorStatistics.Average;
-            this.pointGraph.StandardDeviation = this.Memo.IndicatorStatistics.StandardDeviation;
-            this.pointGraph.ValueAxisTitle = string.Format("[{0}]", GetValueUnit(infos));
-        }
-
-        /// <summary>
         /// 指示計統計情報を取得します。
         /// </summary>
         public IReadOnlyDictionary<string, string> IndicatorsStatics
@@ -136,37 +114,6 @@ namespace TdDataPicker
                     { Properties.Resources.Statistics_Cpl, $"{st.Cpl:F3}" },
                     { Properties.Resources.Statistics_Cpk, $"{st.Cpk:F3}" },
                 };
-            }
-        }
-
-        /// <summary>
-        /// 通信番号候補リストへのアクセス
-        /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<FilterItem> SensorNumbers
-        {
-            get
-            {
-                if (this.Memo == null)
-                    return null;
-
-                // A new collection is built on every read, so the combo box only sees changes when
-                // its binding is refreshed by Update.
-                return new System.Collections.ObjectModel.ObservableCollection<FilterItem>(this.Memo?.SensorNumbers);
-            }
-        }
-
-        /// <summary>
-        /// セットアップ番号候補リストへの参照を取得します。
-        /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<FilterItem>
-            SettingNumbers
-        {
-            get
-            {
-                if (this.Memo == null)
-                    return null;
-
-                return new System.Collections.ObjectModel.ObservableCollection<FilterItem>(this.Memo?.SettingNumbers);
             }
         }
 
@@ -224,48 +171,6 @@ namespace TdDataPicker
             finally
             {
                 this.Cursor = null;
-            }
-        }
-
-        /// <summary>
-        /// フィルタリング対象の通信番号
-        /// </summary>
-        public FilterItem TargetSensor
-        {
-            get
-            {
-                if (this.Memo == null)
-                    return null;
-
-                var num = this.Memo?.TargetSensor;
-
-                // num is a nullable copy of Memo.TargetSensor; Value is read here only after Memo
-                // was checked for null.
-                return new FilterItem(num.Value);
-            }
-            set
-            {
-                this.Memo.TargetSensor = value.Number;
-            }
-        }
-
-        /// <summary>
-        /// フィルタリング対象のセットアップ番号
-        /// </summary>
-        public FilterItem TargetSetting
-        {
-            get
-            {
-                if (this.Memo == null)
-                    return null;
-
-                var num = this.Memo?.TargetSetting;
-
-                return new FilterItem(num.Value);
-            }
-            set
-            {
-                this.Memo.TargetSetting = value.Number;
             }
         }
 
@@ -406,50 +311,6 @@ namespace TdDataPicker
 
             this.indicatorDataGrid.UpdateLayout();
             this.indicatorDataGrid.ScrollIntoView(this.indicatorDataGrid.SelectedItem);
-        }
-
-        private void selectSaveButton_Click(object sender, RoutedEventArgs e)
-        {
-            // First and Last throw InvalidOperationException when no value is ticked; with a
-            // selection, head and tail are the ids of the first and last ticked values in
-            // Memo.Indicator order.
-            var head = this.Memo.Indicator.First(x => x.IsSelected.Value).Id;
-            var tail = this.Memo.Indicator.Last(x => x.IsSelected.Value).Id;
-
-            var dlg = new SaveFileDialog
-            {
-                Title = Properties.Resources.SaveSelectedIndicatorValue,
-                FileName = this.Memo.SelectedIndicatorValuesFileName,
-                Filter = "CSV Files (*.csv)|*.csv|All Files (*.*)|*.*",
-                OverwritePrompt = true,
-            };
-
-            var ret = dlg.ShowDialog();
-            if (ret != true)
-                return;
-
-            var loadPath = dlg.FileName;
-            this.Cursor = System.Windows.Input.Cursors.Wait;
-
-            try
-            {
-                this.Memo.SaveSelectedIndicatorValues(loadPath);
-
-                CustomMessageBox.Show(
-                    Properties.Resources.CompletionMessage,
-                    "",
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Asterisk);
-            }
-            catch (System.Exception ex)
-            {
-                CustomMessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-                return;
-            }
-            finally
-            {
-                this.Cursor = null;
-            }
         }
 
         /// <summary>

@@ -34,39 +34,15 @@ namespace TdDataPicker
         private bool deviceSelectionIsAvailable;
         private bool deviceIsAvailable;
         private bool dataIsAvailable;
+        // テストモード用のダミー装置
         private bool isDummyDeviceMode;
         private DeviceEventManager deviceEventManager;
         private TaskScheduler uiTaskScheduler;
         public bool offlineMode;
 
-        public MainWindow(bool isDummyDeviceMode, bool testMode)
-        {
-            this.InitializeComponent();
-            this.isDummyDeviceMode = isDummyDeviceMode;
-            this.DataContext = this;
-
-            this.DetectDevices();
-
-            // Progress<T> posts reports to the context captured here (the UI thread), so
-            // worker-thread loads can update the taskbar directly.
-            this.progress = new Progress<double>(x => {
-                taskBarItemInfo.ProgressValue = x;
-            });
-
-            if (testMode) {
-                this.PrepareTestMode();
-            }
-        }
-
         private void PrepareTestMode()
         {
-            testButton.Visibility = System.Windows.Visibility.Visible;
-        }
-
-        [Conditional("DEBUG")]
-        private void EnableHiddenButtons()
-        {
-            allSaveButton.Visibility = System.Windows.Visibility.Visible;
+            debugButtonsStackPanel.Visibility = System.Windows.Visibility.Visible;
             testButton.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -143,6 +119,7 @@ namespace TdDataPicker
             }
         }
 
+        // 装置の一覧を更新
         private void detectDevicesButton_Click(object sender, RoutedEventArgs e)
         {
             this.DetectDevices();
@@ -183,65 +160,6 @@ namespace TdDataPicker
             }
         }
 
-        private async void DetectDevices()
-        {
-            try {
-                InBusy = true;
-
-                // While DeviceSelectionIsAvailable is false, a SelectionChanged raised by the
-                // rebinding below only records the target and never starts a reload.
-                devicesComboBox.IsEnabled = false;
-                this.DeviceSelectionIsAvailable = false;
-
-                var previousTargetDevice = this.TargetDevice;
-
-                if (isDummyDeviceMode) {
-                    await Task.Run(() => {
-                        return Devices = DummyTdDevice.EnumerateDevices();
-                    });
-                }
-                else {
-                    await Task.Run(() => {
-                        var deviceArray = TdDeviceEnumerator.Enumerate().ToArray();
-                        var result = (ITdDevice[])deviceArray;
-                        this.Devices = deviceArray;
-                        return result;
-                    });
-                }
-
-                // Devices raises no change notification, so the combo box has to be told to
-                // re-read it.
-                this.devicesComboBox.GetBindingExpression(ItemsControl.ItemsSourceProperty).UpdateTarget();
-
-                if (this.Devices.Length > 0) {
-                    // The same device is still attached, so its data is kept and the reload is
-                    // skipped; the finally block still clears the busy state.
-                    if (this.Devices.Contains(previousTargetDevice)) {
-                        devicesComboBox.SelectedItem = previousTargetDevice;
-                        this.DeviceSelectionIsAvailable = true;
-                        this.DataIsAvailable = true;
-                        return;
-                    }
-                    else {
-                        // This raises SelectionChanged while selection is still disabled, so
-                        // TargetDevice and the version check are set without a reload. The reload
-                        // happens after the finally block.
-                        devicesComboBox.SelectedIndex = 0;
-                        this.DeviceSelectionIsAvailable = true;
-                    }
-                }
-            }
-            finally {
-                InBusy = false;
-            }
-
-            // This stays false when no device was found or the first device failed the check, so
-            // nothing is loaded in either case.
-            if (this.DeviceIsAvailable) {
-                await Reload();
-            }
-        }
-
         private async void devicesComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             this.TargetDevice = (ITdDevice)((ComboBox)sender).SelectedItem;
@@ -261,56 +179,6 @@ namespace TdDataPicker
             }
 
             await Reload();
-        }
-
-        /// <summary>
-        /// Blocks the UI and clears data, then loads the memo on a worker thread. The continuation
-        /// runs on the UI context, so it can touch controls.
-        /// </summary>
-        private Task Reload()
-        {
-            InBusy = true;
-
-            DataIsAvailable = false;
-            taskBarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Normal;
-
-            return
-                Task.Run(() => {
-                    Memo = UpdateMemo();
-                })
-                .ContinueWith(task => {
-                    if (task.Status == TaskStatus.Faulted) {
-                        taskBarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
-                        var trace = task.Exception.Flatten().ToString();
-                        Trace.WriteLine($"{trace}");
-
-                        var innerEx = task.Exception.InnerException;
-                        // Shows at most the second-level inner message. For example, a device
-                        // error wrapped once inside the AggregateException's inner exception is
-                        // shown by its own text.
-                        CustomMessageBox.Show(
-                            innerEx.InnerException != null ? innerEx.InnerException.Message : innerEx.Message,
-                            "Error",
-                            MessageBoxButton.OK,
-                            MessageBoxImage.Hand
-                        );
-                    }
-                    else {
-                        indicatorValueListView.Update();
-                        graphView.Update();
-                        fileTargetView.Update();
-
-
-                        taskBarItemInfo.ProgressState = TaskbarItemProgressState.None;
-                    }
-
-                    // A failed load or a null target leaves the tabs disabled.
-                    if (Memo != null) {
-                        this.DataIsAvailable = true;
-                    }
-                    InBusy = false;
-
-                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private async void reloadButton_Click(object sender, RoutedEventArgs e)
@@ -342,18 +210,6 @@ namespace TdDataPicker
         {
         }
 
-        private String GetSelectedIndicatorValueFileName()
-        {
-            // First and Last throw InvalidOperationException when nothing is selected. For
-            // example, selected ids 12 through 345 give "..._IndicatorValue_00012-00345.csv". D5
-            // pads to five digits but never truncates longer ids.
-            var firstValueId = Memo.Indicator.First(x => x.IsSelected.Value).Id;
-            var lastValueId = Memo.Indicator.Last(x => x.IsSelected.Value).Id;
-            string format = "TD-01_{0}_IndicatorValue_{1:D5}-{2:D5}.csv";
-            string fileName = String.Format(format, this.TargetDevice.UnitId, firstValueId, lastValueId);
-            return fileName;
-        }
-
         private void mainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Captured on the UI thread so device-event handlers, which may run elsewhere, can
@@ -377,67 +233,11 @@ namespace TdDataPicker
             this.deviceEventManager.Dispose();
         }
 
-        private string GetAppTitle()
-        {
-            var attribute =
-                System.Attribute.GetCustomAttribute(
-                    Assembly.GetExecutingAssembly(),
-                    typeof(AssemblyTitleAttribute)
-                )
-                as AssemblyTitleAttribute;
-
-            return attribute.Title;
-        }
-
         private string GetAppVersion()
         {
             var version = Assembly.GetExecutingAssembly().GetName().Version;
 
             return $"Ver. {version.Major}.{version.Minor}.{version.Build}";
-        }
-
-        private string GetAppCopyright()
-        {
-            var attribute =
-                System.Attribute.GetCustomAttribute(
-                    Assembly.GetExecutingAssembly(),
-                    typeof(AssemblyCopyrightAttribute)
-                )
-                as AssemblyCopyrightAttribute;
-
-            return attribute.Copyright;
-        }
-
-        private void ShowVersionDialog()
-        {
-            string title = Properties.Resources.AboutVersion;
-            var icon = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"/Resources/TD-01_256.png", UriKind.Relative));
-            var messageBox = new CustomMessageBox(this) {
-                Caption = title,
-                Button = MessageBoxButton.OK,
-                Image = MessageBoxImage.None,
-                CustomIcon = icon
-            };
-
-            messageBox.MessageInlines.Clear();
-            var title_run = new System.Windows.Documents.Run() {
-                Text = GetAppTitle(),
-                FontSize = 32.0
-            };
-            messageBox.MessageInlines.Add(new System.Windows.Documents.Bold(title_run));
-            messageBox.MessageInlines.Add(Environment.NewLine);
-            var version_run = new System.Windows.Documents.Run() {
-                Text = GetAppVersion()
-            };
-            messageBox.MessageInlines.Add(version_run);
-            messageBox.MessageInlines.Add(Environment.NewLine);
-            messageBox.MessageInlines.Add(Environment.NewLine);
-            var copyright_run = new System.Windows.Documents.Run() {
-                Text = GetAppCopyright()
-            };
-            messageBox.MessageInlines.Add(new System.Windows.Documents.Italic(copyright_run));
-
-            messageBox.ShowDialog();
         }
 
 
@@ -606,52 +406,5 @@ namespace TdDataPicker
             OfflineMode = checkBox.IsChecked == true ? true : false;
         }
 
-        private void ChangeOfflineMode(bool offlineMode)
-        {
-            // The data tabs stay disabled until a file's list or graph is actually loaded.
-            indicatorListTab.IsEnabled = false;
-            graphTab.IsEnabled = false;
-
-            if (offlineMode == true) {
-                // Clearing the selection raises SelectionChanged with a null device, which
-                // disables the tab control. It must therefore be re-enabled after this line, not
-                // before.
-                devicesComboBox.SelectedIndex = -1;
-                Memo = TdMemo.Empty;
-                tabControl.IsEnabled = true;
-                fileTargetView.OfflineMode = true;
-
-                groupBox.IsEnabled = false;
-
-                // Handlers are attached to this fresh empty memo only; each switch into offline
-                // mode creates a new one.
-                Memo.Cleared += () => {
-                    this.fileTargetView.Update();
-                    this.fileTab.IsSelected = true;
-                    this.indicatorListTab.IsEnabled = false;
-                    this.graphTab.IsEnabled = false;
-                };
-                Memo.ListLoaded += () => {
-                    this.indicatorValueListView.Update();
-                    indicatorListTab.IsEnabled = true;
-                };
-
-                Memo.GraphLoaded += () => {
-                    this.graphView.Update();
-                    graphTab.IsEnabled = true;
-                };
-            }
-            else {
-                tabControl.IsEnabled = false;
-                fileTargetView.OfflineMode = false;
-                indicatorListTab.IsEnabled = true;
-                graphTab.IsEnabled = true;
-
-                groupBox.IsEnabled = true;
-                // Returning online rebuilds the device list and reloads if the selected device is
-                // usable.
-                DetectDevices();
-            }
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace TdDataPicker
 	/// Holds one loaded indicator value list and its graphs, the filtered view with its statistics,
 	/// and the list of files offered for saving.
 	/// </summary>
-	public class TdMemo
+	public partial class TdMemo
 	{
 		public event Action Cleared = () => { };
 		public event Action ListLoaded = () => { };
@@ -63,37 +63,6 @@ namespace TdDataPicker
 			var blankSetting = new[] { new FilterItem() };
 			this.SettingNumbers = blankSetting.Concat(RawIndicator.Select(x => new FilterItem(x.Work)).Distinct().OrderBy(x => x.Number)).ToArray();
 			UpdateStatistics();
-		}
-
-		private void AddGraphData(GraphData graphData)
-		{
-			// A duplicate status Id throws before either list changes, so Graph and GraphDatas
-			// stay the same length.
-			if (GraphDatas.Any(x => x.Info.Status.Id == graphData.Info.Status.Id)) throw new ArgumentException("Same ID");
-			GraphDatas.Add(graphData);
-			// Number is the 1-based position. SaveFiles reads GraphDatas[Number - 1], so both
-			// lists must grow together.
-			Graph.Add(new GraphInfo(Graph.Count + 1, graphData));
-		}
-
-		public void LoadGraphFile(string graphFile)
-		{
-			using (var fs = new FileStream(graphFile, FileMode.Open, FileAccess.Read))
-			{
-				var ms = new MemoryStream();
-				fs.CopyTo(ms);
-				var graphData = new GraphData(ms, graphFile);
-				AddGraphData(graphData);
-			}
-			UpdateFileTargetInfo();
-
-			// 最後に読み込んだデータのみ選択状態
-			for (int i = 0; i < Graph.Count; i++)
-			{
-				Graph[i].IsSelected.Value = i == Graph.Count - 1;
-			}
-
-			GraphLoaded();
 		}
 
 		public void LoadIndicatorFile(string indicatorFile)
@@ -187,97 +156,12 @@ namespace TdDataPicker
 		public static TdMemo Empty { get { return new TdMemo(); } }
 
 		/// <summary>
-		/// Rebuilds the list from scratch, so earlier selections are reset to selected. The value
-		/// list entry is added only when the filtered view is not empty, and it always comes first.
-		/// Its Id spans the first and last rows, for example "00012-00040".
-		/// </summary>
-		public void UpdateFileTargetInfo()
-		{
-			var info = this.TargetFileInfo;
-			info.Clear();
-			if (Indicator != null)
-			{
-				var first = Indicator.FirstOrDefault();
-				var last = Indicator.LastOrDefault();
-				if (first != null)
-				{
-					string id = $"{first.Id:D5}-{last.Id:D5}";
-					var v1 = new TargetInfo(this.IndicatorValues) {
-						Type = DataType.ValueList,
-						Id = id,
-						Label = Properties.Resources.IndicatorValueList,
-						FileName = this.IndicatorValues.FileName,
-						TimeStamp = last.DateTime
-					};
-					v1.IsSelected.Value = true;
-					info.Add(v1);
-				}
-			}
-			// The index into GraphDatas relies on Graph and GraphDatas being kept in step.
-			foreach (var one in Graph.Select((x, n) => new TargetInfo(GraphDatas[n]) {
-				Type = DataType.Graph,
-				Id = $"{x.Id:D5}",
-				Label = $"{Properties.Resources.Graph} {x.Number}",
-				FileName = x.FileName,
-				TimeStamp = x.DateTime,
-				IsSelected = { Value = true }
-			}))
-			{
-				info.Add(one);
-			}
-		}
-
-		/// <summary>
 		/// Returns true when the file does not exist or the callback agrees to overwrite.
 		/// </summary>
 		private static bool CheckFileAndConfirm(Func<string, bool> OverWriteConfirm, string filePath)
 		{
 			if (!File.Exists(filePath)) return true;
 			return OverWriteConfirm(filePath);
-		}
-
-		/// <summary>
-		/// Throws when the folder is missing. Files whose overwrite is declined are skipped without
-		/// notice.
-		/// </summary>
-		internal void SaveFiles(Func<string, bool> OverWriteConfirm)
-		{
-			if (!Directory.Exists(this.FolderPath)) throw new FileNotFoundException("Folder not found.", this.FolderPath);
-
-			var indicator = this.TargetFileInfo.FirstOrDefault(x => x.Type == DataType.ValueList && x.IsSelected.Value);
-			if (indicator != null)
-			{
-				var filePath = Path.Combine(this.FolderPath, indicator.FileName);
-				if (CheckFileAndConfirm(OverWriteConfirm, filePath)) this.IndicatorValues.Save(filePath);
-			}
-			foreach (var one in TargetFileInfo.Where(x => x.Type == DataType.Graph && x.IsSelected.Value))
-			{
-				// Reverses the D5 text set in UpdateFileTargetInfo, for example "00007" becomes 7.
-				int id = int.Parse(one.Id);
-				var graphInfo = this.Graph.FirstOrDefault(x => x.Id == id);
-				if (graphInfo != null)
-				{
-					var td = this.GraphDatas[graphInfo.Number - 1];
-					var filePath = Path.Combine(this.FolderPath, one.FileName);
-					if (CheckFileAndConfirm(OverWriteConfirm, filePath)) td.Save(filePath);
-				}
-			}
-		}
-
-		/// <summary>
-		/// Throws if no filtered row is selected. For selected Ids 3 to 15 and unit "A", the result
-		/// is "TD-01_A_IndicatorValue_00003-00015.csv".
-		/// </summary>
-		public string SelectedIndicatorValuesFileName
-		{
-			get
-			{
-				var first = Indicator.First(x => x.IsSelected.Value);
-				var last = Indicator.Last(x => x.IsSelected.Value);
-				string id = $"{first.Id:D5}-{last.Id:D5}";
-				string unitId = UnitId;
-				return $"TD-01_{unitId}_IndicatorValue_{id}.csv";
-			}
 		}
 
 		public void SaveSelectedIndicatorValues(string filePath)

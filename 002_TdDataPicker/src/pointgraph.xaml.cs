@@ -232,6 +232,19 @@ namespace TdDataPicker
             }
         }
 
+        /// <summary>
+        /// Empties every series and drops the selection; the series themselves stay, so later
+        /// values, limits and bands are drawn into them as before.
+        /// </summary>
+        public void Clear()
+        {
+            this.selectedIndexes = new int[0];
+            foreach (var series in this.chart.Series)
+            {
+                series.Points.Clear();
+            }
+        }
+
         public ICollection<double> Values
         {
             set

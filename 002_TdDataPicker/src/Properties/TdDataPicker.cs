@@ -267,6 +267,12 @@ namespace TdDataPicker.Properties {
             }
         }
         
+        public static string NoSaveTarget {
+            get {
+                return ResourceManager.GetString("NoSaveTarget", resourceCulture);
+            }
+        }
+        
         public static string OfflineButton {
             get {
                 return ResourceManager.GetString("OfflineButton", resourceCulture);
@@ -336,6 +342,12 @@ namespace TdDataPicker.Properties {
         public static string SettingValueMemory {
             get {
                 return ResourceManager.GetString("SettingValueMemory", resourceCulture);
+            }
+        }
+        
+        public static string ShortDeviceName {
+            get {
+                return ResourceManager.GetString("ShortDeviceName", resourceCulture);
             }
         }
         
