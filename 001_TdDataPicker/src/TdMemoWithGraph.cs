@@ -311,9 +311,6 @@ namespace TdDataPicker
     /// </summary>
     public partial class IndicatorValueSorter : System.Collections.IComparer
     {
-        private System.ComponentModel.ListSortDirection direction;
-        private string sortMemberPath;
-
         public IndicatorValueSorter(System.ComponentModel.ListSortDirection direction, string sortMemberPath)
             : base()
         {

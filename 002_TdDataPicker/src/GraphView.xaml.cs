@@ -235,7 +235,7 @@ namespace TdDataPicker
             var selectedId = selectedItem.Id;
             foreach (var item in Graph)
             {
-                item.IsSelected.Value = item.Id == selectedId;
+                item.IsSelected.Value = item.Id == selectedId && item.SubId == selectedItem.SubId;
             }
 
             // グラフを再描画する

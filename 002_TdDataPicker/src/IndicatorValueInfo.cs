@@ -31,7 +31,7 @@ namespace TdDataPicker
 			this.HighLimit = indicatorValue.RecStatus.LevelHi;
 
 			this.Value = indicatorValue.IndicateVal;
-			this.ValueStatus = indicatorValue.Over;
+			this.ValueStatus = (Over.No == indicatorValue.Over) ? ValueStatus.Ok : ValueStatus.Over;
 			// When the compare status is not OK, the direction is derived from the limits. For
 			// example, with low 1.0, high 2.0 and value 0.5, the result is NgMinus. A value inside
 			// the limits throws, which stops the whole list from loading.
