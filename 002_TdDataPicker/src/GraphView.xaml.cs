@@ -218,7 +218,7 @@ namespace TdDataPicker
 
         /// <summary>
         /// Multi mode ignores row highlighting because the checkboxes control selection there. In
-        /// single mode the highlighted row's Id alone is selected.
+        /// single mode only the highlighted row is selected (its Id and SubId; the same Id may repeat).
         /// </summary>
         private void graphDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
