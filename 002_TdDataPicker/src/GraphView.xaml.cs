@@ -218,7 +218,8 @@ namespace TdDataPicker
 
         /// <summary>
         /// Multi mode ignores row highlighting because the checkboxes control selection there. In
-        /// single mode only the highlighted row is selected (its Id and SubId; the same Id may repeat).
+        /// single mode only the highlighted row is selected, matched by Id and SubId since an Id
+        /// may repeat.
         /// </summary>
         private void graphDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
