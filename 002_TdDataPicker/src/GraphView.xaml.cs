@@ -100,8 +100,8 @@ namespace TdDataPicker
                     var bottoms = new List<double>();
                     foreach (var row in graphData.DataRows)
                     {
-                        peaks.Add(row.Peak);
-                        bottoms.Add(row.Bottom);
+                        peaks.Add((double)row.Peak);
+                        bottoms.Add((double)row.Bottom);
                     }
 
                     // Each series is drawn as a band from bottom to peak for every data row,
@@ -218,7 +218,8 @@ namespace TdDataPicker
 
         /// <summary>
         /// Multi mode ignores row highlighting because the checkboxes control selection there. In
-        /// single mode the highlighted row's Id alone is selected.
+        /// single mode only the highlighted row is selected, matched by Id and SubId since an Id
+        /// may repeat.
         /// </summary>
         private void graphDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -235,7 +236,7 @@ namespace TdDataPicker
             var selectedId = selectedItem.Id;
             foreach (var item in Graph)
             {
-                item.IsSelected.Value = item.Id == selectedId;
+                item.IsSelected.Value = item.Id == selectedId && item.SubId == selectedItem.SubId;
             }
 
             // グラフを再描画する
