@@ -1,6 +1,5 @@
 using System.IO;
 using System.Security.Cryptography;
-using PELBEVAN.Cryptography;
 using PELBEVAN.Utilities;
 
 namespace PELBEVAN.TD.Update
