@@ -95,6 +95,7 @@ namespace TdUpdater
             {
                 SetCulture(CultureInfo.InvariantCulture);
             }
+            SelectCulture();
 
             // A second copy shows an error and shuts down before the main window or the device
             // library is touched.
