@@ -264,7 +264,7 @@ namespace TdDataPicker {
 
             {
                 var run = new Run {
-                    Text = GetAppCompany(),
+                    Text = GetAppCopyright(),
                 };
                 dialog.MessageInlines.Add(new Italic(run));
             }
