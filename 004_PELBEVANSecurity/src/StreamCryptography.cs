@@ -40,12 +40,12 @@ namespace PELBEVAN.Security
 
             using (var rsa = new RSACryptoServiceProvider())
             {
-                rsa.ImportCspBlob(publicKeyBlob);
                 try
                 {
+                    rsa.ImportCspBlob(publicKeyBlob);
                     return rsa.VerifyHash(hash, CryptoConfig.MapNameToOID("SHA256"), signature);
                 }
-                catch (CryptographicException)
+                catch (Exception ex) when (ex is CryptographicException || ex is ArgumentException)
                 {
                     return false;
                 }

@@ -23,26 +23,6 @@ namespace PELBEVAN.Wpf
             /// 画面の中央
             /// </summary>
             CenterScreen,
-
-            /// <summary>
-            /// 画面の左上
-            /// </summary>
-            TopLeft,
-
-            /// <summary>
-            /// 画面の右上
-            /// </summary>
-            TopRight,
-
-            /// <summary>
-            /// 画面の左下
-            /// </summary>
-            BottomLeft,
-
-            /// <summary>
-            /// 画面の右下
-            /// </summary>
-            BottomRight,
         }
 
         /// <summary>
@@ -69,7 +49,7 @@ namespace PELBEVAN.Wpf
 
         /// <summary>
         /// ウインドウをプライマリ画面の作業領域の指定された場所に表示します。
-        /// オフセットは角からは内側への距離、中央からは右下方向への移動量です。
+        /// オフセットは中央からの右下方向への移動量です。
         /// </summary>
         /// <param name="window">ウインドウ</param>
         /// <param name="location">表示場所 (Manualなら何もしない)</param>
@@ -86,22 +66,6 @@ namespace PELBEVAN.Wpf
                 case WindowStartupLocationEx.CenterScreen:
                     window.Left = area.Left + (area.Width - width) / 2 + leftOffset;
                     window.Top = area.Top + (area.Height - height) / 2 + topOffset;
-                    break;
-                case WindowStartupLocationEx.TopLeft:
-                    window.Left = area.Left + leftOffset;
-                    window.Top = area.Top + topOffset;
-                    break;
-                case WindowStartupLocationEx.TopRight:
-                    window.Left = area.Right - width - leftOffset;
-                    window.Top = area.Top + topOffset;
-                    break;
-                case WindowStartupLocationEx.BottomLeft:
-                    window.Left = area.Left + leftOffset;
-                    window.Top = area.Bottom - height - topOffset;
-                    break;
-                case WindowStartupLocationEx.BottomRight:
-                    window.Left = area.Right - width - leftOffset;
-                    window.Top = area.Bottom - height - topOffset;
                     break;
                 default:
                     break;

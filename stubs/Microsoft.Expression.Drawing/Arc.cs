@@ -17,9 +17,6 @@ namespace Microsoft.Expression.Shapes
     {
         /// <summary>Device-independent pixels.</summary>
         Pixel,
-
-        /// <summary>Fraction (0 to 1) of the radius.</summary>
-        Percent,
     }
 
     /// <summary>
@@ -60,7 +57,7 @@ namespace Microsoft.Expression.Shapes
                     return Geometry.Empty;
                 }
 
-                var thickness = ArcThicknessUnit == UnitType.Percent ? ArcThickness * Math.Min(rx, ry) : ArcThickness;
+                var thickness = ArcThickness;
                 var irx = Math.Max(rx - thickness, 0);
                 var iry = Math.Max(ry - thickness, 0);
                 var center = new Point(rx, ry);

@@ -46,7 +46,8 @@ namespace Tests.Update
             {
                 WritePackage(key);
                 // The stand-in holds no key blob, so verification cannot succeed for any package.
-                Assert.ThrowsAny<Exception>(() => new TdTcf(path));
+                var ex = Assert.Throws<InvalidDataException>(() => new TdTcf(path));
+                Assert.Equal("電子証明検証エラー", ex.Message);
             }
         }
     }

@@ -26,21 +26,5 @@ namespace PELBEVAN.IO.DeviceConfigurationManager
     /// </summary>
     public enum DevPropType : uint
     {
-        Empty = 0x00000000,
-        SByte = 0x00000002,
-        Byte = 0x00000003,
-        Int16 = 0x00000004,
-        UInt16 = 0x00000005,
-        Int32 = 0x00000006,
-        UInt32 = 0x00000007,
-        Int64 = 0x00000008,
-        UInt64 = 0x00000009,
-        Float = 0x0000000A,
-        Double = 0x0000000B,
-        Decimal = 0x0000000C,
-        Guid = 0x0000000D,
-        Boolean = 0x00000011,
-        String = 0x00000012,
-        Binary = 0x00001003,
     }
 }

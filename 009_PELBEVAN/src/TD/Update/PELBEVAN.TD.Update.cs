@@ -527,7 +527,7 @@ namespace PELBEVAN.TD.Update
                     progressInfo.StepProgress = x.Parcent;
                 });
 
-                // Uses the obsolete path that sends UpdateStart with no separate execute command.
+                // Uses the obsolete path that sends BinaryDownloadFlash with no separate execute command.
                 UpdateFirmWare(firmwareFileData, innerTransferProgress, true, true);
 
                 // ファームウェア更新時のスキップ

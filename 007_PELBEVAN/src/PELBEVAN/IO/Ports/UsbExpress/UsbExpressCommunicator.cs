@@ -87,7 +87,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
 
         public void Close()
         {
-            this.RawDevice.Close();
+            if (this.RawDevice.IsOpen) { this.RawDevice.Close(); }
         }
 
         private void ApplyLineControlIfOpen()

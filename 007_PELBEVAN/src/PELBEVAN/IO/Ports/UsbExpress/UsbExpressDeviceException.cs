@@ -20,7 +20,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
 
         public static void Test(SIUSBXP.SI_ERROR_CODE errorCode)
         {
-            // Every code other than SUCCESS becomes an exception that carries the code.
+            // Every code other than Success becomes an exception that carries the code.
             if (errorCode != SIUSBXP.SI_ERROR_CODE.Success) { throw new UsbExpressDeviceException(errorCode); }
         }
 
