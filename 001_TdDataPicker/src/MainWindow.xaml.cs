@@ -297,6 +297,7 @@ namespace TdDataPicker {
 
             if (offlineMode) {
                 // 装置選択は無効
+                DeviceSelectionIsAvailable = false;
                 devicesComboBox.SelectedIndex = -1;
 
                 Memo = TdMemo.Empty;

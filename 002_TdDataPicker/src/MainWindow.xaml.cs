@@ -42,7 +42,6 @@ namespace TdDataPicker
 
         private void PrepareTestMode()
         {
-            debugButtonsStackPanel.Visibility = System.Windows.Visibility.Visible;
             testButton.Visibility = System.Windows.Visibility.Visible;
         }
 
