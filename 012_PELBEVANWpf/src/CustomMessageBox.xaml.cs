@@ -180,18 +180,6 @@ namespace PELBEVAN.Wpf
             this.Close();
         }
 
-        /// <summary>
-        /// Escキーでボタンを押さずに閉じます。
-        /// </summary>
-        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Escape)
-            {
-                this.Close();
-                e.Handled = true;
-            }
-        }
-
         #endregion
     }
 }

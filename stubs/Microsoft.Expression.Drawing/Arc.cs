@@ -57,20 +57,9 @@ namespace Microsoft.Expression.Shapes
                     return Geometry.Empty;
                 }
 
-                var thickness = ArcThickness;
-                var irx = Math.Max(rx - thickness, 0);
-                var iry = Math.Max(ry - thickness, 0);
+                var irx = Math.Max(rx - ArcThickness, 0);
+                var iry = Math.Max(ry - ArcThickness, 0);
                 var center = new Point(rx, ry);
-
-                if (Math.Abs(sweep) >= 360)
-                {
-                    // A full ring: the inner ellipse cut out of the outer one.
-                    return new GeometryGroup
-                    {
-                        FillRule = FillRule.EvenOdd,
-                        Children = { new EllipseGeometry(center, rx, ry), new EllipseGeometry(center, irx, iry) },
-                    };
-                }
 
                 var largeArc = Math.Abs(sweep) > 180;
                 var direction = sweep > 0 ? SweepDirection.Clockwise : SweepDirection.Counterclockwise;

@@ -19,8 +19,6 @@ namespace Tests.Support
     public sealed class TdDeviceSimulator : IDisposable
     {
         public const char Ack = '\x06', Nak = '\x15';
-        private const byte Soh = 0x01, Stx = 0x02, Eot = 0x04, AckByte = 0x06, NakByte = 0x15, Can = 0x18, C = (byte)'C';
-        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(5);
 
         public sealed class Request
         {
@@ -138,124 +136,31 @@ namespace Tests.Support
 
         private void Write(string text) => this.port.Write(Encoding.ASCII.GetBytes(text));
 
-        private void Write(byte b) => this.port.Write(b);
-
-        #region YModem
-
-        private byte ReadControl()
-        {
-            var deadline = DateTime.UtcNow + Patience;
-            while (true)
-            {
-                try { return (byte)this.ReadByte(); }
-                catch (SerialReadTimeoutException)
-                {
-                    if (this.stopped || DateTime.UtcNow > deadline) throw new TimeoutException("YModem: no answer");
-                }
-            }
-        }
-
-        private void WaitFor(byte control)
-        {
-            while (this.ReadControl() != control) { }
-        }
-
-        private void Expect(byte control)
-        {
-            var got = this.ReadControl();
-            if (got == Can) throw new OperationCanceledException("YModem: CAN");
-            if (got != control) throw new InvalidDataException($"YModem: 0x{got:X2} instead of 0x{control:X2}");
-        }
-
-        private static ushort Crc16(byte[] data, int offset, int count)
-        {
-            int crc = 0;
-            for (var i = offset; i < offset + count; i++)
-            {
-                crc ^= data[i] << 8;
-                for (var bit = 0; bit < 8; bit++) crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
-            }
-            return (ushort)crc;
-        }
-
-        private void SendBlock(int number, byte[] data)
-        {
-            var block = new byte[data.Length + 5];
-            block[0] = data.Length == 128 ? Soh : Stx;
-            block[1] = (byte)number;
-            block[2] = (byte)~number;
-            data.CopyTo(block, 3);
-            var crc = Crc16(data, 0, data.Length);
-            block[block.Length - 2] = (byte)(crc >> 8);
-            block[block.Length - 1] = (byte)crc;
-            this.port.Write(block);
-            this.Expect(AckByte);
-        }
+        #region YModem (the project's own sender and receiver play the device's side)
 
         private void SendBatch(IEnumerable<KeyValuePair<string, byte[]>> files)
         {
-            foreach (var file in files)
+            var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
             {
-                var header = new byte[128];
-                Encoding.UTF8.GetBytes(file.Key + "\0" + file.Value.Length).CopyTo(header, 0);
-                this.WaitFor(C);
-                this.SendBlock(0, header);
-                this.WaitFor(C);
-                for (int offset = 0, number = 1; offset < file.Value.Length; offset += 1024, number++)
-                {
-                    var data = Enumerable.Repeat((byte)0x1A, 1024).ToArray();
-                    Array.Copy(file.Value, offset, data, 0, Math.Min(1024, file.Value.Length - offset));
-                    this.SendBlock(number, data);
-                }
-                this.Write(Eot);
-                this.Expect(NakByte);
-                this.Write(Eot);
-                this.Expect(AckByte);
+                var paths = files.Select(f => Path.Combine(folder, f.Key)).ToArray();
+                foreach (var file in files) File.WriteAllBytes(Path.Combine(folder, file.Key), file.Value);
+                new YModemSender(this.port).Start(paths);
             }
-            this.WaitFor(C);
-            this.SendBlock(0, new byte[128]);
-        }
-
-        /// <summary>Reads one block after its first byte; null when the block is damaged.</summary>
-        private byte[] ReadBlock(byte first, out int number)
-        {
-            var length = first == Soh ? 128 : 1024;
-            var block = new byte[length + 4];
-            for (var i = 0; i < block.Length; i++) block[i] = this.ReadControl();
-            number = block[0];
-            var ok = block[0] == (byte)~block[1] && (block[length + 2] << 8 | block[length + 3]) == Crc16(block, 2, length);
-            return ok ? block.Skip(2).Take(length).ToArray() : null;
+            finally
+            {
+                this.port.ReadTimeout = 20;
+                Directory.Delete(folder, true);
+            }
         }
 
         private void ReceiveBatch()
         {
-            while (true)
+            var files = new YModemReciever(this.port).Start();
+            lock (this.Received)
             {
-                this.Write(C);
-                byte first;
-                while ((first = this.ReadControl()) != Soh && first != Stx) { }
-                var header = this.ReadBlock(first, out _);
-                if (header == null) { this.Write(NakByte); continue; }
-                var fields = Encoding.UTF8.GetString(header).Split('\0');
-                this.Write(AckByte);
-                if (fields[0].Length == 0) return;
-                var size = int.Parse(fields[1].Split(' ')[0]);
-
-                this.Write(C);
-                var content = new MemoryStream();
-                var expected = 1;
-                while ((first = this.ReadControl()) != Eot)
-                {
-                    if (first != Soh && first != Stx) continue;
-                    var data = this.ReadBlock(first, out var number);
-                    if (data == null) { this.Write(NakByte); continue; }
-                    if (number == (byte)expected) { content.Write(data, 0, data.Length); expected++; }
-                    this.Write(AckByte);
-                }
-                this.Write(NakByte);
-                this.Expect(Eot);
-                this.Write(AckByte);
-                lock (this.Received) this.Received.Add(new KeyValuePair<string, byte[]>(fields[0], content.ToArray().Take(size).ToArray()));
+                this.Received.AddRange(files.Select(f => new KeyValuePair<string, byte[]>(f.Property.Name, ((MemoryStream)f.Stream).ToArray())));
             }
         }
 

@@ -111,6 +111,7 @@ namespace Tests.TD
             this.executer.SendFile(plain, "IEA.tbf", false);
             this.executer.Execute(CommandId4.CpldBinaryDownload, "1");
             this.executer.SendFile(firmware, @"dir/Firm.tbf", true);
+            this.device.Dispose(); // waits until the device has stored the last batch
 
             Assert.Equal(new[] { "IEA.tbf", "Firm.tbf" }, this.device.Received.Select(f => f.Key));
             Assert.Equal(plain, this.device.Received[0].Value);

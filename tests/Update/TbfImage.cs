@@ -2,6 +2,7 @@ namespace Tests.Update
 {
     using System.IO;
     using System.Text;
+    using PELBEVAN.Security;
 
     /// <summary>Builds a TBF image in the layout Tbf.ReadHeader reads (little-endian, CRC-32 after the header).</summary>
     internal static class TbfImage
@@ -45,19 +46,9 @@ namespace Tests.Update
             return Encoding.ASCII.GetBytes(s.PadRight(length));
         }
 
-        /// <summary>CRC-32 (poly 0xEDB88320, init and final xor 0xFFFFFFFF).</summary>
         private static uint Crc(byte[] bytes, int length)
         {
-            uint crc = 0xFFFFFFFF;
-            for (int i = 0; i < length; i++)
-            {
-                crc ^= bytes[i];
-                for (int bit = 0; bit < 8; bit++)
-                {
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-                }
-            }
-            return ~crc;
+            return Crc32.Get(new MemoryStream(bytes), length);
         }
     }
 }
