@@ -42,6 +42,7 @@ namespace TdDataPicker
 				// 日本語以外はすべて英語にしています。
 				SetCulture(CultureInfo.InvariantCulture);
 			}
+			SetWpfLaunguage();
 			if (IsPrecedingProcessExist)
 			{
 				// すでにプロセスが存在する場合は、起動しない

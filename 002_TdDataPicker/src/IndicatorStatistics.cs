@@ -35,7 +35,7 @@ namespace TdDataPicker
             }
 
             // Decimal values are turned into double for the statistics. OK and NG counts use only
-            // selected rows, but OkCount subtracts their NG count from TotalCount.
+            // selected rows.
             var values = selectedItems.Select(x => (double)x.Value);
 
             Average = values.Average();
@@ -51,7 +51,7 @@ namespace TdDataPicker
             // NG総数
             TotalNgCount = NgPlusCount + NgMinusCount;
             // OK数
-            OkCount = TotalCount - TotalNgCount;
+            OkCount = SelectedCount - TotalNgCount;
 
             // 上限、下限
             UpperLimit = (infos.Select(x => x.HighLimit).Distinct().Count() == 1) ? (double)infos.First().HighLimit : (double?)null;

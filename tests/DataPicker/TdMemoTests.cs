@@ -75,7 +75,7 @@ namespace Tests.DataPicker
 
             var st = memo.IndicatorStatistics;
             double sigma = Math.Sqrt(4.6875 / 4);
-            Assert.Equal((5, 4, 1, 1, 2, 3), (st.TotalCount, st.SelectedCount, st.NgPlusCount.Value, st.NgMinusCount.Value, st.TotalNgCount.Value, st.OkCount.Value));
+            Assert.Equal((5, 4, 1, 1, 2, 2), (st.TotalCount, st.SelectedCount, st.NgPlusCount.Value, st.NgMinusCount.Value, st.TotalNgCount.Value, st.OkCount.Value));
             Assert.Equal((2.125, 3.5, 0.5), (st.Average.Value, st.MaxValue.Value, st.MinValue.Value));
             Assert.Equal(sigma, st.StandardDeviation.Value, 9);
             Assert.Equal((3 - 2.125) / (3 * sigma), st.Cpu.Value, 9);
@@ -96,7 +96,7 @@ namespace Tests.DataPicker
             memo.Indicator[0].IsSelected.Value = false;
             memo.UpdateStatistics();
             st = memo.IndicatorStatistics;
-            Assert.Equal((2, 1, 0, 1, 1, 0.5), (st.TotalCount, st.SelectedCount, st.NgPlusCount.Value, st.NgMinusCount.Value, st.OkCount.Value, st.Average.Value));
+            Assert.Equal((2, 1, 0, 1, 0, 0.5), (st.TotalCount, st.SelectedCount, st.NgPlusCount.Value, st.NgMinusCount.Value, st.OkCount.Value, st.Average.Value));
         }
 
         [Fact]
