@@ -238,6 +238,7 @@ namespace PELBEVAN.IO.Ports
                 if (blockNumber != 0)
                 {
                     this.Send(Control.CAN);
+                    if (blockData != null) throw new XModemSequnceErrorException();
                 }
                 if (blockData is null)
                 {
@@ -253,7 +254,7 @@ namespace PELBEVAN.IO.Ports
                     break;
                 }
 
-                int? fileSize = (2 > dtStrings.Length)
+                int? fileSize = (2 > dtStrings.Length || dtStrings[1].Length == 0)
                 		? default(int?) : int.Parse(dtStrings[1]);
 
                 this.Send(Control.ACK);
@@ -263,9 +264,14 @@ namespace PELBEVAN.IO.Ports
                 var dataInfo = new YModemDataInfo { Name = fileName, Size = fileSize };
 
                 var data = fileCreater(dataInfo);
-                this.RecieveFileToStream(data.Stream, data.Property.Size);
-
-                fileDisposer(data);
+                try
+                {
+                    this.RecieveFileToStream(data.Stream, data.Property.Size);
+                }
+                finally
+                {
+                    fileDisposer(data);
+                }
                 Trace.WriteLine($"YModemRecieve:FileEnd({++index}):{(DateTime.Now - sw).TotalMilliseconds:g0}[msec]");
                 sw = DateTime.Now;
             }

@@ -87,6 +87,47 @@ namespace Tests.Ports
             Assert.Equal(0x18, recieverEnd.ReadByte());
         }
 
+        private static readonly byte[] Eot = { 0x04 };
+
+        private static byte[] Block(byte number, string text, int size = YModemBase.SmallBlockDataSize)
+        {
+            var data = new byte[size];
+            Encoding.UTF8.GetBytes(text).CopyTo(data, 0);
+            var crc = XModemCrc.Get(data);
+            return new[] { (byte)(size == YModemBase.SmallBlockDataSize ? 0x01 : 0x02), number, (byte)~number }
+                .Concat(data).Concat(new[] { (byte)(crc >> 8), (byte)crc }).ToArray();
+        }
+
+        /// <summary>The sender's side is written in one go once the reciever asks with 'C'.</summary>
+        private static YModemReciever ScriptedReciever(params byte[][] script)
+        {
+            var senderEnd = new InMemoryPort();
+            var recieverEnd = new InMemoryPort(senderEnd);
+            Task.Run(() => { senderEnd.ReadByte(); senderEnd.Write(script.SelectMany(x => x).ToArray()); });
+            return new YModemReciever(recieverEnd);
+        }
+
+        [Fact]
+        public void HeaderWithOnlyTheNameIsTaken()
+        {
+            var file = Assert.Single(ScriptedReciever(Block(0, "a.bin"), Block(1, "data", YModemBase.LargeBlockDataSize), Eot, Eot, Block(0, "")).Start());
+            Assert.Equal(("a.bin", (int?)null, (long)YModemBase.LargeBlockDataSize), (file.Property.Name, file.Property.Size, file.Stream.Length));
+        }
+
+        [Fact]
+        public void DataBlockInPlaceOfTheHeaderIsRefused()
+        {
+            Assert.Throws<XModemSequnceErrorException>(() => ScriptedReciever(Block(1, "a.bin 4"), Eot, Eot, Block(0, "")).Start());
+        }
+
+        [Fact]
+        public void CanceledRecieveToFolderClosesTheFile()
+        {
+            var reciever = ScriptedReciever(Block(0, "a.bin 2000"), Block(1, "data", YModemBase.LargeBlockDataSize), new byte[] { 0x18 });
+            Assert.Throws<XModemCanceledException>(() => reciever.Start(this.folder));
+            new FileStream(Path.Combine(this.folder, "a.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
         [Fact]
         public void XModemCrcGivesCheckValue()
         {
