@@ -88,7 +88,7 @@ namespace TdDataPicker
 
 		private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
-			this.ReportUnhandledException(e.ExceptionObject as Exception);
+			this.Dispatcher.Invoke(() => this.ReportUnhandledException(e.ExceptionObject as Exception));
 		}
 
 		private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) // UI Thread Exception

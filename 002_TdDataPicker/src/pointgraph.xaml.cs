@@ -321,8 +321,8 @@ namespace TdDataPicker
                 this.ChartPoints.Points.Add(p);
             }
 
-            // The axis end is the point count rounded to a multiple of 50, for example 137 points
-            // give 150 under nearest rounding, and the lines below reuse it as their right end.
+            // The axis end is the point count rounded up to a multiple of 50, for example 137 points
+            // give 150, and the lines below reuse it as their right end.
             this.maximumOfAxisX = this.ChartPoints.Points.Count().RoundMultiple(50); // 50の倍数に丸める。
             this.chart.ChartAreas[0].AxisX.Maximum = this.maximumOfAxisX;
         }

@@ -175,7 +175,7 @@ namespace TdUpdater
         /// </summary>
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            ReportUnhandledException(e.ExceptionObject as Exception);
+            Dispatcher.Invoke(() => ReportUnhandledException(e.ExceptionObject as Exception));
         }
 
         private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)

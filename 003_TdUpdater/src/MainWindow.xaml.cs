@@ -338,6 +338,8 @@ namespace TdUpdater
             finally
             {
                 progressGroupBox.IsEnabled = false;
+                fileSelectButton.IsEnabled = true;
+                disableDeviceDetection = false;
 
                 semaphore.Release();
             }
@@ -359,6 +361,7 @@ namespace TdUpdater
                 {
                     MessageBox.Show("File not found.",
                         "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    CheckReady();
                     return;
                 }
 
@@ -366,6 +369,7 @@ namespace TdUpdater
                 {
                     MessageBox.Show("Invalid file.",
                         "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    CheckReady();
                     return;
                 }
 

@@ -157,7 +157,7 @@ namespace PELBEVAN.Security
         {
             if (this.disposed)
             {
-                throw new ObjectDisposedException(this.GetType().Name);
+                return;
             }
 
             if (disposing)

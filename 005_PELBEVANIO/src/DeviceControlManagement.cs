@@ -62,10 +62,10 @@ namespace PELBEVAN.IO
         }
         protected void Dispose(bool disposing)
         {
-            // A second call to Dispose throws instead of returning.
+            // A second call to Dispose does nothing.
             if (disposed)
             {
-                throw new ObjectDisposedException(this.GetType().Name);
+                return;
             }
             if (disposing)
             {

@@ -34,7 +34,7 @@ namespace PELBEVAN.IO.Ports
             set
             {
                 if (!this.StartDateTime.HasValue) this.StartDateTime = DateTime.Now;
-                else if (this.TotalBlockCount == value)
+                if (this.TotalBlockCount == value)
                     this.EndDateTime = DateTime.Now;
                 this.currentBlockCount = value;
             }

@@ -29,7 +29,7 @@ namespace PELBEVAN.Security
         {
             if (data.Length < startOffset + length) throw new ArgumentOutOfRangeException();
             ushort crc = 0;
-            fixed (byte* top = &data[0])
+            fixed (byte* top = data)
             {
                 byte* pointer = top + startOffset;
                 for (int i = 0; i < length; i++)

@@ -186,11 +186,11 @@ namespace PELBEVAN.IO.Ports.UsbExpress.Manufacturing
         internal static extern CP210x_STATUS CP210x_SetDeviceVersion(IntPtr cyHandle, ushort wVersion);
 
         /// <summary>
-        /// A ref to a managed array passes a pointer to the array reference, not to the elements;
-        /// the IntPtr overload takes a raw block of 32 entries.
+        /// The array overload passes a pointer to the entries themselves; the IntPtr overload takes
+        /// a raw block of 32 entries.
         /// </summary>
         [DllImport("CP210xManufacturing.dll", SetLastError = true)]
-        internal static extern CP210x_STATUS CP210x_SetBaudRateConfig(IntPtr cyHandle, [In] ref BAUD_CONFIG[] baudConfigData);
+        internal static extern CP210x_STATUS CP210x_SetBaudRateConfig(IntPtr cyHandle, [In] BAUD_CONFIG[] baudConfigData);
 
         [DllImport("CP210xManufacturing.dll", SetLastError = true)]
         internal static extern CP210x_STATUS CP210x_SetBaudRateConfig(IntPtr cyHandle, IntPtr baudConfigData);
@@ -234,7 +234,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress.Manufacturing
         internal static extern CP210x_STATUS CP210x_GetDeviceVersion([In] IntPtr cyHandle, out ushort lpwVersion);
 
         [DllImport("CP210xManufacturing.dll", SetLastError = true)]
-        internal static extern CP210x_STATUS CP210x_GetBaudRateConfig([In] IntPtr cyHandle, ref BAUD_CONFIG[] baudConfigData);
+        internal static extern CP210x_STATUS CP210x_GetBaudRateConfig([In] IntPtr cyHandle, [Out] BAUD_CONFIG[] baudConfigData);
 
         [DllImport("CP210xManufacturing.dll", SetLastError = true)]
         internal static extern CP210x_STATUS CP210x_GetBaudRateConfig([In] IntPtr cyHandle, IntPtr baudConfigData);
