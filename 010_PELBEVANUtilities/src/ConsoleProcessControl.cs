@@ -60,6 +60,8 @@ namespace PELBEVAN.Utilities
 
     private CancellationTokenSource cancellationTokenSource;
 
+    private Task<string> errorReadingTask;
+
     /// <summary>
     /// 子プロセス終了時のエラー文字列
     /// </summary>
@@ -89,6 +91,9 @@ namespace PELBEVAN.Utilities
       Process.EnableRaisingEvents = true;
 
       this.IsProcessAlive = Process.Start();
+      // Standard error is read while the child runs, so a child that writes more than the pipe
+      // holds is not blocked.
+      this.errorReadingTask = Process.StandardError.ReadToEndAsync();
 
       if (this.IsProcessAlive)
       {
@@ -115,9 +120,9 @@ namespace PELBEVAN.Utilities
     {
       Common.logger.DebugFormat("[{0}] Child process has exited.", Title);
 
-      // Standard error is redirected, so this is the only place its text is collected; ReadToEnd
-      // returns once the child's error stream closes.
-      ErrorString = Process.StandardError.ReadToEnd();
+      // The text read from standard error since the start is collected here; the read ends once
+      // the child's error stream closes.
+      ErrorString = this.errorReadingTask.Result;
 
       if (!string.IsNullOrEmpty(ErrorString))
       {
@@ -246,10 +251,10 @@ namespace PELBEVAN.Utilities
     /// <param name="disposing"></param>
     protected virtual void Dispose(bool disposing)
     {
-      // A second Dispose throws rather than returning quietly.
+      // A second Dispose returns quietly.
       if (this.disposed)
       {
-        throw new ObjectDisposedException(this.GetType().Name);
+        return;
       }
 
       // Kill throws InvalidOperationException if the child ends between this check and the call.

@@ -146,9 +146,9 @@ namespace PELBEVAN.Utilities
                 // ----------------------------------------------
 
                 DateTime dt;
-                // A null format provider uses the current culture; file names that do not parse
-                // are logged and skipped, not deleted.
-                if (!DateTime.TryParseExact(dateString, this.dateFormat, null, DateTimeStyles.None, out dt))
+                // The file names carry Gregorian dates, so they are parsed with the invariant culture;
+                // file names that do not parse are logged and skipped, not deleted.
+                if (!DateTime.TryParseExact(dateString, this.dateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
                 {
                     Common.logger.WarnFormat("[ログ:削除] 日時パース失敗 : File={0}", file);
                     continue;
@@ -189,7 +189,7 @@ namespace PELBEVAN.Utilities
                 // ----------------------------------------------
 
                 DateTime dt;
-                if (!DateTime.TryParseExact(dateString, this.dateFormat, null, DateTimeStyles.None, out dt))
+                if (!DateTime.TryParseExact(dateString, this.dateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
                 {
                     Common.logger.WarnFormat("[ログ:ZIP圧縮] 日時パース失敗 : File={0}", file);
                     continue;

@@ -117,8 +117,8 @@ namespace PELBEVAN.Utilities
         {
             var result = false;
             // Without rewinding, the reader stays after the three-byte prefix so the fourth byte
-            // can be checked against the allowed values.
-            if (IsTargetEncoding(reader, Utf7Pattern, false))
+            // can be checked against the allowed values; a stream without a fourth byte is no match.
+            if (IsTargetEncoding(reader, Utf7Pattern, false) && Utf7Pattern.Length < reader.BaseStream.Length)
             {
                 byte value = reader.ReadByte();
                 result = Utf7Byte4s.Contains(value);

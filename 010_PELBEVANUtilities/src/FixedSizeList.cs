@@ -52,8 +52,9 @@ namespace PELBEVAN.Utilities
         /// <param name="collection">新しい要素としてリストの末尾に追加するコレクション。</param>
         public new void AddRange(IEnumerable<T> collection)
         {
-            // Count() walks the sequence once, and AddRange walks it again, so a single-pass
-            // sequence loses its items.
+            // The sequence is copied first, since Count() and AddRange each walk it and a
+            // single-pass sequence would lose its items.
+            collection = collection.ToList();
             int collectionCount = collection.Count();
 
             if (this.Capacity < collectionCount)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace PELBEVAN.Utilities
 {
@@ -19,10 +20,9 @@ namespace PELBEVAN.Utilities
             if (latitudeData.Length != 3 || (latitudeData[2] != "N" && latitudeData[2] != "S"))
                 return double.NaN;
 
-            // Convert parses using the current culture, so a culture whose decimal separator is a
-            // comma can fail on the minutes.
+            // NMEA minutes always use a dot as the decimal separator, whatever the current culture.
             int degree = Convert.ToInt32(latitudeData[0]);
-            double minutes = Convert.ToDouble(latitudeData[1]);
+            double minutes = Convert.ToDouble(latitudeData[1], CultureInfo.InvariantCulture);
             // Example: 35,21.0520,N gives 35 + 21.0520/60, which is about 35.35087.
             double parsedLatitude = degree + (1.0 / 60.0 * minutes);
 
@@ -46,7 +46,7 @@ namespace PELBEVAN.Utilities
                 return double.NaN;
 
             int degree = Convert.ToInt32(longitudeData[0]);
-            double minutes = Convert.ToDouble(longitudeData[1]);
+            double minutes = Convert.ToDouble(longitudeData[1], CultureInfo.InvariantCulture);
 
             // West is negated after the sum, so the minutes and the degrees share one sign.
             double parsedLongitude = degree + (1.0 / 60.0 * minutes);

@@ -50,9 +50,9 @@ namespace PELBEVAN.Utilities
 
         public int GetValue(string sectionName, string keyName, int defaultValue)
         {
-            // The API returns an unsigned value, and the cast keeps negative numbers as they were
-            // stored.
-            return (int)IniFileInterop.GetPrivateProfileInt(sectionName, keyName, defaultValue, fileName);
+            // GetPrivateProfileInt returns zero for negative numbers, so the text is parsed here.
+            int value;
+            return int.TryParse(GetValue(sectionName, keyName, defaultValue.ToString()), out value) ? value : defaultValue;
         }
 
         // BoolTypedSettings

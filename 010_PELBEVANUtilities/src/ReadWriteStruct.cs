@@ -27,9 +27,11 @@ namespace PELBEVAN.Utilities
 
         public static T ReadFrom<T>(BinaryReader reader) where T : struct
         {
-            // A short read at end of stream returns fewer bytes, and PtrToStructure then reads
-            // past the end of the buffer.
+            // A short read at end of stream returns fewer bytes, which would leave PtrToStructure
+            // reading past the end of the buffer, so it is refused.
             byte[] buffer = reader.ReadBytes(Marshal.SizeOf(typeof(T)));
+            if (buffer.Length < Marshal.SizeOf(typeof(T)))
+                throw new EndOfStreamException();
             GCHandle Gch = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
             try

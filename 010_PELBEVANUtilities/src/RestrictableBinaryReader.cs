@@ -45,20 +45,16 @@ namespace PELBEVAN.Utilities
 
             byte[] readBytes = this.ReadBytes(length);
 
-            // The NULL check looks for a single zero byte, which suits UTF-8 but would cut a
-            // UTF-16 string at its first ASCII character.
-            int nullDetectedIndex = Array.IndexOf(readBytes, NULL);
+            // The NULL check looks for a decoded NULL character, not a zero byte, so a UTF-16
+            // string is not cut inside its first ASCII character.
+            string result = encoding.GetString(readBytes);
+            int nullDetectedIndex = result.IndexOf((char)NULL);
 
-            // NULL文字が見つかった場合は、それ以降を切り捨ててデコードする。
-            string result;
-            if (nullDetectedIndex < 0)
-            {
-                result = encoding.GetString(readBytes);
-            }
-            else
+            // NULL文字が見つかった場合は、それ以降を切り捨てる。
+            if (nullDetectedIndex >= 0)
             {
                 // Everything after the first NULL is discarded, including any non-zero padding.
-                result = encoding.GetString(readBytes, 0, nullDetectedIndex);
+                result = result.Substring(0, nullDetectedIndex);
             }
 
             return result;

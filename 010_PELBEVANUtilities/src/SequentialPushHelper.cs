@@ -67,20 +67,22 @@ namespace PELBEVAN.Utilities
                     // so that number will not come back.
                     this.Action(item);
                     this.NextNumber++;
-
-                    T bufferedItem;
-                    // Example: with NextNumber at 3 and 4 and 5 buffered, pushing 3 runs 3, 4 and
-                    // 5, and NextNumber becomes 6.
-                    while (this.buffer.TryRemove(this.NextNumber, out bufferedItem))
-                    {
-                        this.Action(bufferedItem);
-                        this.NextNumber++;
-                    }
                 }
                 else
                 {
                     // A duplicate number overwrites the earlier buffered item.
                     this.buffer[number] = item;
+                }
+
+                T bufferedItem;
+                // Example: with NextNumber at 3 and 4 and 5 buffered, pushing 3 runs 3, 4 and
+                // 5, and NextNumber becomes 6. A buffered item is removed only after its Action
+                // returns, so one whose Action throws stays buffered and is retried on the next Push.
+                while (this.buffer.TryGetValue(this.NextNumber, out bufferedItem))
+                {
+                    this.Action(bufferedItem);
+                    this.buffer.TryRemove(this.NextNumber, out bufferedItem);
+                    this.NextNumber++;
                 }
             }
         }

@@ -2,6 +2,7 @@ namespace Tests.Utilities
 {
     using System;
     using System.IO;
+    using System.Text;
     using PELBEVAN.Utilities;
     using Xunit;
     using Endian = PELBEVAN.Utilities.EndiannessBitConverter.Endian;
@@ -52,6 +53,31 @@ namespace Tests.Utilities
             Assert.Equal("AB", reader.ReadString(4));
             Assert.Equal("CDE", reader.ReadString(3));
             Assert.Throws<InvalidOperationException>(() => reader.ReadString());
+
+            stream = new MemoryStream();
+            new RestrictableBinaryWriter(stream, Encoding.Unicode).Write("AB", 8);
+            Assert.Equal("AB", new RestrictableBinaryReader(new MemoryStream(stream.ToArray()), Encoding.Unicode).ReadString(8));
+        }
+
+        private struct Pair
+        {
+            public int A;
+            public int B;
+        }
+
+        [Fact]
+        public void ReadWriteStructRoundTripsAndRefusesAShortRecord()
+        {
+            var stream = new MemoryStream();
+            ReadWriteStruct.WriteTo(new BinaryWriter(stream), new Pair { A = 1, B = -2 });
+            stream.WriteByte(7);
+
+            stream.Position = 0;
+            var reader = new BinaryReader(stream);
+            var pair = ReadWriteStruct.ReadFrom<Pair>(reader);
+            Assert.Equal(1, pair.A);
+            Assert.Equal(-2, pair.B);
+            Assert.Throws<EndOfStreamException>(() => ReadWriteStruct.ReadFrom<Pair>(reader));
         }
 
         [Fact]

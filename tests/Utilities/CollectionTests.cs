@@ -6,6 +6,7 @@ namespace Tests.Utilities
     using System.Threading.Tasks;
     using PELBEVAN.Utilities;
     using PELBEVAN.Utilities.Collections;
+    using PELBEVAN.Utilities.EnumeratorHelper;
     using Xunit;
 
     public class CollectionTests
@@ -33,6 +34,8 @@ namespace Tests.Utilities
             list.AddRange(new[] { 5, 6 });
             Assert.Equal(new[] { 4, 5, 6 }, list);
             Assert.Throws<InvalidOperationException>(() => list.AddRange(new[] { 1, 2, 3, 4 }));
+            list.AddRange(new[] { 7, 8 }.ToIEnumerable<int>());
+            Assert.Equal(new[] { 6, 7, 8 }, list);
 
             var queue = new FixedSizeQueue<int>(2);
             queue.Enqueue(1);
@@ -54,6 +57,30 @@ namespace Tests.Utilities
             Assert.Equal(new[] { "a", "b", "c" }, released);
             Assert.Equal(3, helper.NextNumber);
             Assert.Equal(0, helper.BufferdItemsCount);
+        }
+
+        [Fact]
+        public void SequentialPushHelperKeepsABufferedItemWhoseActionThrew()
+        {
+            var released = new List<string>();
+            var failOnce = true;
+            var helper = new SequentialPushHelper<string>();
+            helper.Action = x =>
+            {
+                if (x == "b" && failOnce)
+                {
+                    failOnce = false;
+                    throw new InvalidOperationException();
+                }
+
+                released.Add(x);
+            };
+            helper.Push(1, "b");
+            Assert.Throws<InvalidOperationException>(() => helper.Push(0, "a"));
+
+            helper.Push(2, "c");
+            Assert.Equal(new[] { "a", "b", "c" }, released);
+            Assert.Equal(3, helper.NextNumber);
         }
 
         [Fact]

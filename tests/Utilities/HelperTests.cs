@@ -37,6 +37,22 @@ namespace Tests.Utilities
         }
 
         [Fact]
+        public void GpsStringsParseUnderACommaDecimalCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(35 + 21.0520 / 60, GpsUtilities.ParseLatitude("35,21.0520,N"), 9);
+                Assert.Equal(139 + 45.1234 / 60, GpsUtilities.ParseLongitude("139,45.1234,E"), 9);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void CloneDeepCopiesNestedObjects()
         {
             var original = new List<int[]> { new[] { 1, 2 } };

@@ -33,6 +33,20 @@ namespace Tests.Utilities
         }
 
         [Fact]
+        public void ConsoleProcessControlDrainsStandardErrorWhileTheChildRuns()
+        {
+            // 100000 bytes to standard error is more than the pipe holds, so the child ends only if they are read as it runs.
+            using (var control = new ConsoleProcessControl("/bin/sh", "/", "-c \"sleep 0.3; yes 0123456789 2>/dev/null | head -c 100000 >&2\"", "flood"))
+            using (var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
+            {
+                control.Create();
+                control.WaitForExit(timeout.Token);
+                SpinWait.SpinUntil(() => !control.IsProcessAlive, TimeSpan.FromSeconds(10));
+                Assert.Equal(100000, control.ErrorString.Length);
+            }
+        }
+
+        [Fact]
         public void CopyDirectoryCopiesSubfoldersAndRespectsOverwrite()
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

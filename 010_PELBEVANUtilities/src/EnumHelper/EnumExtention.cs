@@ -68,10 +68,11 @@ namespace PELBEVAN.Utilities.EnumHelper
 				throw new ArgumentException("TEnum must be an Enumeration type");
 			}
 			
-			// ToDictionary throws if two members share a value (aliases). OrderBy is stable, so
+			// Members that share a value (aliases) are listed once. OrderBy is stable, so
 			// entries with equal Order keep their declaration order.
 			return Enum.GetValues(typeof(TEnum))
 				.Cast<Enum>()
+				.Distinct()
 				.OrderBy(x => GetOrder(x))
 				.ToDictionary(x => x, x => GetDescription(x))
 				.ToArray();
