@@ -27,9 +27,10 @@ namespace PELBEVAN.Windows
 
 		public static WindowPlacement GetPlacement(IntPtr windowHandle)
 		{
-			WindowPlacement windowPlacement;
-			// The API's return value is ignored. The structure is returned as filled.
-			NativeMethods.GetWindowPlacement(windowHandle, out windowPlacement);
+			// The API needs the structure's length set before the call. Its return value is
+			// ignored. The structure is returned as filled.
+			var windowPlacement = new WindowPlacement { length = Marshal.SizeOf(typeof(WindowPlacement)) };
+			NativeMethods.GetWindowPlacement(windowHandle, ref windowPlacement);
 			return windowPlacement;
 		}
 
@@ -81,7 +82,7 @@ namespace PELBEVAN.Windows
 			internal static extern bool SetWindowPlacement(IntPtr hWnd, [In] ref WindowPlacement pWindowPlacement);
 			[DllImport("user32.dll")]
 			[System.Security.SuppressUnmanagedCodeSecurity()]
-			internal static extern bool GetWindowPlacement(IntPtr hWnd, out WindowPlacement pWindowPlacement);
+			internal static extern bool GetWindowPlacement(IntPtr hWnd, ref WindowPlacement pWindowPlacement);
 
 			/// <summary>
 			/// -16 selects the window style, the same value as IndexOfGetWindowLong.GWL_STYLE in

@@ -95,9 +95,10 @@ namespace PELBEVAN.Wpf
         {
             var source = HwndSource.FromHwnd(WindowHandle);
             wndProcDelegate = new WndProcDelegate(WndProc);
-            // The GCHandle is never freed, so the delegate stays alive for the life of the
-            // process.
-            GCHandle.Alloc(wndProcDelegate, GCHandleType.Normal);
+            // The GCHandle keeps the delegate alive while the window is open and is freed when it
+            // closes, so a closed window can be collected.
+            var wndProcHandle = GCHandle.Alloc(wndProcDelegate, GCHandleType.Normal);
+            Closed += (sender, e) => wndProcHandle.Free();
             // The hook wraps the WndProc method directly rather than the pinned delegate.
             source.AddHook(new HwndSourceHook(WndProc));
         }
@@ -131,11 +132,11 @@ namespace PELBEVAN.Wpf
         }
 
         /// <summary>
-        /// These are static, so the resize state is shared by every BaseWindow instance.
+        /// Each window keeps its own resize state.
         /// </summary>
-        static bool inResizing = false;
-        static IntPtr lastWParam = IntPtr.Zero;
-        static IntPtr lastLParam = IntPtr.Zero;
+        bool inResizing = false;
+        IntPtr lastWParam = IntPtr.Zero;
+        IntPtr lastLParam = IntPtr.Zero;
         long resizeSequenceCount = 0;
         bool forcedResizing = false;
 
@@ -148,9 +149,13 @@ namespace PELBEVAN.Wpf
                     break;
                 case NativeMethods.WM_EXITSIZEMOVE:
                     inResizing = false;
-                    // Replays the last WM_SIZE that was swallowed, so the final size is applied
-                    // when the drag ends.
-                    NativeMethods.PostMessage(hwnd, NativeMethods.WM_SIZE, lastWParam, lastLParam);
+                    // Replays the last WM_SIZE swallowed in this drag, if any, so the final size is
+                    // applied when the drag ends; a plain move posts nothing.
+                    if (lastLParam != IntPtr.Zero)
+                    {
+                        NativeMethods.PostMessage(hwnd, NativeMethods.WM_SIZE, lastWParam, lastLParam);
+                        lastLParam = IntPtr.Zero;
+                    }
                     break;
                 case NativeMethods.WM_SIZE:
                     // A drag-time WM_SIZE is swallowed, and only the last one within a 250 ms gap

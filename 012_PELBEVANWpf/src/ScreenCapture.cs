@@ -17,7 +17,7 @@ namespace PELBEVAN.Wpf
         /// <returns>キャプチャされたビットマップ</returns>
         public static RenderTargetBitmap VisualToBitmap(Visual visual)
         {
-            // Bounds can have a non-zero offset; they are used both for the bitmap size and for
+            // Bounds can have a non-zero offset; only their size is used, for the bitmap and for
             // the drawn rectangle.
             var bounds = VisualTreeHelper.GetDescendantBounds(visual);
             // Fixed at 96 DPI, so pixel size equals device-independent size and high-DPI detail is
@@ -28,9 +28,9 @@ namespace PELBEVAN.Wpf
             using (var context = _drawingVisual.RenderOpen())
             {
                 VisualBrush _visualBrush = new VisualBrush(visual);
-                // Drawing through a VisualBrush places the content at the bounds' offset within
-                // the bitmap.
-                context.DrawRectangle(_visualBrush, null, bounds);
+                // The VisualBrush stretches the content over the rectangle, so it is drawn at the
+                // bitmap's origin and is not clipped by the bounds' offset.
+                context.DrawRectangle(_visualBrush, null, new Rect(bounds.Size));
             }
 
             renderTargetBitmap.Render(_drawingVisual);    // スクリーン キャプチャ！

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 
@@ -29,9 +30,9 @@ namespace PELBEVAN.Wpf
 
         private void Initialize()
         {
-            // CurrentDispatcher creates a dispatcher for the calling thread if it has none, so the
-            // sync is registered with the constructing thread's dispatcher.
-            var dispatcher = Dispatcher.CurrentDispatcher;
+            // The sync is registered with the application's (UI) dispatcher, also when the collection
+            // is constructed on a worker thread; without an application, the calling thread's is used.
+            var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
             if (dispatcher == null)
             {
                 throw new InvalidOperationException("Dispatcher not found.");
