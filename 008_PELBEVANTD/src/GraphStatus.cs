@@ -31,9 +31,7 @@ namespace PELBEVAN.TD
 
         public string ToCsvString()
         {
-            // Uses current-culture formatting, while Parse expects invariant format, so under a
-            // comma-decimal culture the written values do not read back.
-            return string.Format("{0},{1}", Peak, Bottom);
+            return string.Format(NumberFormatInfo.InvariantInfo, "{0},{1}", Peak, Bottom);
         }
     }
 
@@ -84,13 +82,13 @@ namespace PELBEVAN.TD
             sb.Append(",");
             sb.Append(this.TriggerSlope);
             sb.Append(",");
-            sb.Append(this.TriggerLevel);
+            sb.Append(this.TriggerLevel.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
-            sb.Append(this.GraphMin);
+            sb.Append(this.GraphMin.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
-            sb.Append(this.GraphMax);
+            sb.Append(this.GraphMax.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
-            sb.Append(this.GraphTime);
+            sb.Append(this.GraphTime.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
             sb.Append(this.GraphCursor);
 

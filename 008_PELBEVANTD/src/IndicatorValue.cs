@@ -33,10 +33,11 @@ namespace PELBEVAN.TD
             iv.CompSts = (CompSts)Enum.Parse(typeof(CompSts), columns[index++]);
             iv.IndicateVal = decimal.Parse(columns[index++], NumberFormatInfo.InvariantInfo);
             // The comment column is optional; when absent Comment stays null, which ToCsvString
-            // writes as an empty field.
+            // writes as an empty field. It is the last column, so a comment that contains commas
+            // is joined back from the columns it was split into.
             if (index < columns.Length)
             {
-                iv.Comment = columns[index++];
+                iv.Comment = string.Join(",", columns, index, columns.Length - index);
             }
 
             return iv;
@@ -81,10 +82,8 @@ namespace PELBEVAN.TD
             sb.Append(",");
             sb.Append(this.CompSts);
             sb.Append(",");
-            sb.Append(this.IndicateVal);
+            sb.Append(this.IndicateVal.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
-            // A comment containing a comma would split into extra columns and Parse would keep
-            // only the first part.
             sb.Append(this.Comment);
 
             return sb.ToString();

@@ -135,9 +135,9 @@ namespace PELBEVAN.TD
             sb.Append(",");
             sb.Append(this.HoldStatus);
             sb.Append(",");
-            sb.Append(this.LevelLow);
+            sb.Append(this.LevelLow.ToString(NumberFormatInfo.InvariantInfo));
             sb.Append(",");
-            sb.Append(this.LevelHi);
+            sb.Append(this.LevelHi.ToString(NumberFormatInfo.InvariantInfo));
 
             return sb.ToString();
         }

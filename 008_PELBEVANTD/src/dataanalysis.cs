@@ -84,9 +84,18 @@ namespace PELBEVAN.TD
                     line = reader.ReadLine();
                     if (line == null) return null;
                 } while (line != "[Comment]");
-                // Only the single line after [Comment] is loaded, so a comment spanning several
-                // lines keeps only its first line after a reload.
-                return reader.ReadLine();
+                // The comment runs up to [Data], less the blank line that Save writes before it, so
+                // a comment of several lines reloads whole.
+                var lines = new List<string>();
+                while ((line = reader.ReadLine()) != null && line != "[Data]")
+                {
+                    lines.Add(line);
+                }
+                if (1 < lines.Count && lines[lines.Count - 1].Length == 0)
+                {
+                    lines.RemoveAt(lines.Count - 1);
+                }
+                return string.Join(Environment.NewLine, lines);
             }
         }
 
@@ -198,7 +207,18 @@ namespace PELBEVAN.TD
                     line = reader.ReadLine();
                     if (line == null) return null;
                 } while (line != "[Comment]");
-                return reader.ReadLine();
+                // The comment runs up to [Data], less the blank line that Save writes before it, so
+                // a comment of several lines reloads whole.
+                var lines = new List<string>();
+                while ((line = reader.ReadLine()) != null && line != "[Data]")
+                {
+                    lines.Add(line);
+                }
+                if (1 < lines.Count && lines[lines.Count - 1].Length == 0)
+                {
+                    lines.RemoveAt(lines.Count - 1);
+                }
+                return string.Join(Environment.NewLine, lines);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -70,6 +71,55 @@ namespace Tests.TD
                 Assert.Equal(graph.Comment, again.Comment);
                 Assert.Equal(graph.Info.ToCsvString(), again.Info.ToCsvString());
                 Assert.Equal(graph.DataRows.Select(r => r.ToCsvString()), again.DataRows.Select(r => r.ToCsvString()));
+            }
+            finally { File.Delete(path); }
+        }
+
+        [Fact]
+        public void SaveUnderCommaDecimalCulture_ReloadsTheSameNumbers()
+        {
+            var previous = CultureInfo.CurrentCulture;
+            var path = Path.GetTempFileName();
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                new IndicatorValueList(TdFiles.Stream(TdFiles.IndicatorValues), "list.csv").Save(path);
+                IndicatorValueList list;
+                using (var fs = File.OpenRead(path)) list = new IndicatorValueList(fs, path);
+                var row = list.Rows[0];
+                Assert.Equal((-1.5m, 2.5m, RecMode.Key, 1.234m), (row.RecStatus.LevelLow, row.RecStatus.LevelHi, row.RecMode, row.IndicateVal));
+
+                new GraphData(TdFiles.Stream(TdFiles.Graph("g1", "1.5")), "g.csv").Save(path);
+                GraphData graph;
+                using (var fs = File.OpenRead(path)) graph = new GraphData(fs, path);
+                Assert.Equal((0.5m, -10m, 0.01m, 3), (graph.Info.Parameters.TriggerLevel, graph.Info.Parameters.GraphMin, graph.Info.Parameters.GraphTime, graph.Info.Parameters.GraphCursor));
+                Assert.Equal(new[] { (1.5m, -0.5m), (2.25m, -1m) }, graph.DataRows.Select(r => (r.Peak, r.Bottom)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void CommentsWithCommasAndSeveralLines_ReloadWhole()
+        {
+            var lines = "first line" + Environment.NewLine + Environment.NewLine + "third, last line";
+            var list = new IndicatorValueList(TdFiles.Stream(TdFiles.IndicatorValues.Replace(",second", ",second, with comma")), "list.csv");
+            Assert.Equal("second, with comma", list.Rows[1].Comment);
+            list.Comment = lines;
+            var graph = new GraphData(TdFiles.Stream(TdFiles.Graph("g1", "1.5")), "g.csv") { Comment = lines };
+
+            var path = Path.GetTempFileName();
+            try
+            {
+                list.Save(path);
+                using (var fs = File.OpenRead(path)) list = new IndicatorValueList(fs, path);
+                Assert.Equal((lines, "second, with comma"), (list.Comment, list.Rows[1].Comment));
+                graph.Save(path);
+                using (var fs = File.OpenRead(path)) graph = new GraphData(fs, path);
+                Assert.Equal(lines, graph.Comment);
             }
             finally { File.Delete(path); }
         }
