@@ -405,8 +405,8 @@ namespace PELBEVAN.TD
                                         return;
                                 }
 
-                                // The full path is passed as the name here, while the compressed
-                                // path sends only the file name.
+                                // The full path is passed as the name here; YModemSender's header
+                                // keeps only the file name, as the compressed path sends.
                                 SendFileWithoutCompression(fileStream, filePath, cancellationToken, iProgress);
 
                         }

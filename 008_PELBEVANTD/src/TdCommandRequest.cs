@@ -7,7 +7,7 @@ namespace PELBEVAN.TD
         {
 
                 private const int MinId = 0x01;
-                private const int MaxId = 0xFF;
+                private const int MaxId = 99;
 
                 private const UInt16 MinCommandNumber = 0;
                 private const UInt16 MaxCommandNumber = 9999;

@@ -73,7 +73,7 @@ namespace PELBEVAN.TD
                                 var bccBytes = responseBytes.Skip(bccOffset).ToArray();
                                 // Fails when the reply is too short to hold both header and
                                 // checksum.
-                                if (bccBytes.Length != 2)
+                                if (dataSize < 0 || bccBytes.Length != 2)
                                         throw new TdCommandResponseException("Missing check sum");
                                 var bccString = System.Text.Encoding.ASCII.GetString(bccBytes);
                                 var responseBcc = Convert.ToByte(bccString, 16);

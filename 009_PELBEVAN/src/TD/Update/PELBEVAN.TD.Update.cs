@@ -159,9 +159,9 @@ namespace PELBEVAN.TD.Update
                     using (var entryStream = entry.Open())
                     {
                         // A single Read on a deflate stream may return fewer bytes than requested,
-                        // and that count is not checked here.
+                        // so the entry is copied into the buffer until its end.
                         var entryData = new byte[entry.Length];
-                        entryStream.Read(entryData, 0, entryData.Length);
+                        entryStream.CopyTo(new MemoryStream(entryData));
 
                         // Productを確認して、所属ファイルを変更する
                         // ここから
@@ -294,7 +294,7 @@ namespace PELBEVAN.TD.Update
             bool highSpeedMode = true, bool clockBoost = true)
         {
             UpdateCpld(ieaFilePath, iedFilePath, cpldUpdateProgress);
-            UpdateFirmWareNG(firemwareFile, transferProgress, updateProgress, true, true);
+            UpdateFirmWareNG(firemwareFile, transferProgress, updateProgress, highSpeedMode, clockBoost);
         }
 
         [Obsolete]
@@ -327,17 +327,28 @@ namespace PELBEVAN.TD.Update
 
         /// <summary>
         /// Polls about once a second until the device reports 100 or more; int.Parse throws on a
-        /// non-numeric reply, and the loop has no timeout.
+        /// non-numeric reply, and a progress that stays the same for longer than the port's read
+        /// timeout throws TdCommandTimeoutException.
         /// </summary>
         private void WaitForUpdateFinish(IProgress<int> iProgress)
         {
             // 進捗の監視
             int updatePercent = 0;
+            var unchanged = Stopwatch.StartNew();
             do
             {
                 Thread.Sleep(PoolingIntervalForUpdate);
                 var commandData = (TdCommandData)device.CommandExecuter.Execute(CommandId4.UpdateProgress);
+                var lastPercent = updatePercent;
                 updatePercent = int.Parse(commandData.DataString);
+                if (updatePercent != lastPercent)
+                {
+                    unchanged.Restart();
+                }
+                else if (device.CommandExecuter.ComDevice.ReadTimeout < unchanged.ElapsedMilliseconds)
+                {
+                    throw new TdCommandTimeoutException();
+                }
                 iProgress.Report(updatePercent);
             } while (updatePercent < 100);
         }
@@ -528,7 +539,7 @@ namespace PELBEVAN.TD.Update
                 });
 
                 // Uses the obsolete path that sends BinaryDownloadFlash with no separate execute command.
-                UpdateFirmWare(firmwareFileData, innerTransferProgress, true, true);
+                UpdateFirmWare(firmwareFileData, innerTransferProgress, highSpeedMode, clockBoost);
 
                 // ファームウェア更新時のスキップ
                 // ※リブートが必要だが、その処理を省略している
@@ -549,10 +560,8 @@ namespace PELBEVAN.TD.Update
                     throw new Exception("The update file is broken.");
                 }
 
-                // The caller's highSpeedMode and clockBoost arguments are not passed on; true is
-                // always used for both.
                 Update(tcf.CpldIeaData, tcf.CpldIedData, tcf.FirmwareData,
-                    iProgress, true, true);
+                    iProgress, highSpeedMode, clockBoost);
             }
         }
 
