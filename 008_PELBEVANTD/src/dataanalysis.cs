@@ -84,10 +84,10 @@ namespace PELBEVAN.TD
                     line = reader.ReadLine();
                     if (line == null) return null;
                 } while (line != "[Comment]");
-                // The comment runs up to [Data], less the blank line that Save writes before it, so
-                // a comment of several lines reloads whole.
+                // The comment runs up to the next section, less the blank line that Save writes before
+                // it, so a comment of several lines reloads whole.
                 var lines = new List<string>();
-                while ((line = reader.ReadLine()) != null && line != "[Data]")
+                while ((line = reader.ReadLine()) != null && line != "[Data]" && line != "[Information]")
                 {
                     lines.Add(line);
                 }

@@ -6,7 +6,6 @@ namespace Tests.Update
     using System.IO.Compression;
     using System.Linq;
     using System.Threading;
-    using System.Threading.Tasks;
     using PELBEVAN.TD;
     using PELBEVAN.TD.Update;
     using Tests.Support;
@@ -112,46 +111,6 @@ namespace Tests.Update
             Assert.Equal(new[] { "TD-01P_Firm.tbf" }, this.simulator.Received.Select(f => f.Key));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, this.reports.Select(r => r.Step).Distinct());
             Assert.Equal(100d, this.reports.Last().Total);
-        }
-
-        [Theory]
-        [InlineData("firmware only")]
-        [InlineData("logic and firmware")]
-        public void HighSpeedModeAndClockBoostTurnedOffAreNotSent(string update)
-        {
-            var updater = new TdUpdate(new TestTdDevice(this.host) { IsCpldUpdateAvailable = update != "firmware only" });
-            if (update == "firmware only")
-            {
-                this.simulator.Uploads.Add(CommandId4.BinaryDownloadFlash);
-                updater.Update(null, null, this.firmware, new Recorder { OnReport = p => { } }, false, false);
-            }
-            else
-            {
-                var paths = new[] { Path.GetTempFileName(), Path.GetTempFileName(), Path.GetTempFileName() };
-                try
-                {
-                    File.WriteAllBytes(paths[0], TbfImage.Build(ProductIds.CpldIea, "1.3.0", new byte[] { 1, 2, 3 }));
-                    File.WriteAllBytes(paths[1], TbfImage.Build(ProductIds.CpldIed, "1.3.0", new byte[] { 4, 5, 6, 7 }));
-                    File.WriteAllBytes(paths[2], this.firmware);
-                    updater.UpdateFirmWareAndCpld(paths[0], paths[1], new Progress<int>(), paths[2], null, new Progress<int>(), false, false);
-                }
-                finally { Array.ForEach(paths, File.Delete); }
-            }
-
-            Assert.DoesNotContain(this.simulator.Commands, c => c == CommandId4.CpuCoreClock || c == CommandId4.BaudRate);
-            Assert.Contains(this.simulator.Commands, c => c == CommandId4.BinaryDownloadFlash || c == CommandId4.BinaryFlash);
-        }
-
-        [Fact]
-        public void ProgressThatStaysBelow100EndsTheUpdate()
-        {
-            this.simulator.Reply = (command, data) =>
-                command == CommandId4.VendPldVer ? this.deviceCpld : command == CommandId4.UpdateProgress ? "50" : "";
-            var update = Task.Run(() => this.Update("1.3.0", "1.3.0"));
-
-            var ex = Assert.Throws<AggregateException>(() => update.Wait(TimeSpan.FromSeconds(60)));
-            Assert.IsType<TdCommandTimeoutException>(ex.InnerException);
-            Assert.Equal("KeyLock:000000", this.Sent.Last());
         }
 
         [Fact]

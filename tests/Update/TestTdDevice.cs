@@ -20,7 +20,7 @@ namespace Tests.Update
         }
 
         public TdCommandExecuter CommandExecuter { get; }
-        public bool IsCpldUpdateAvailable { get; set; } = true;
+        public bool IsCpldUpdateAvailable => true;
         public string CpldVersionString { get; private set; }
         public string FirmwareVersionString { get; private set; }
         public TdVersion VersionOfCpld => TdVersion.Parse(this.CpldVersionString);
@@ -57,7 +57,7 @@ namespace Tests.Update
         public IReadOnlyList<YModemData> GetAllMemoDatas(IProgress<XModemProgressInfo> iProgress) => throw new NotSupportedException();
         public void DownloadLoopTest(IProgress<double> iProgress) => throw new NotSupportedException();
         public DateTime RtcDayTime { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-        public VersionInfo VersionInfo => new VersionInfo { MinimumVersionForCpldUpdate = new TdVersion(7, 0) };
+        public VersionInfo VersionInfo => throw new NotSupportedException();
         public bool IsUnknown => throw new NotSupportedException();
         public bool IsAvailable => throw new NotSupportedException();
         public bool IsManufacturerAvailable => throw new NotSupportedException();

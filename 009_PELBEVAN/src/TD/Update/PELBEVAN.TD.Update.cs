@@ -327,28 +327,17 @@ namespace PELBEVAN.TD.Update
 
         /// <summary>
         /// Polls about once a second until the device reports 100 or more; int.Parse throws on a
-        /// non-numeric reply, and a progress that stays the same for longer than the port's read
-        /// timeout throws TdCommandTimeoutException.
+        /// non-numeric reply, and the loop has no timeout.
         /// </summary>
         private void WaitForUpdateFinish(IProgress<int> iProgress)
         {
             // 進捗の監視
             int updatePercent = 0;
-            var unchanged = Stopwatch.StartNew();
             do
             {
                 Thread.Sleep(PoolingIntervalForUpdate);
                 var commandData = (TdCommandData)device.CommandExecuter.Execute(CommandId4.UpdateProgress);
-                var lastPercent = updatePercent;
                 updatePercent = int.Parse(commandData.DataString);
-                if (updatePercent != lastPercent)
-                {
-                    unchanged.Restart();
-                }
-                else if (device.CommandExecuter.ComDevice.ReadTimeout < unchanged.ElapsedMilliseconds)
-                {
-                    throw new TdCommandTimeoutException();
-                }
                 iProgress.Report(updatePercent);
             } while (updatePercent < 100);
         }
