@@ -159,9 +159,9 @@ namespace PELBEVAN.TD.Update
                     using (var entryStream = entry.Open())
                     {
                         // A single Read on a deflate stream may return fewer bytes than requested,
-                        // and that count is not checked here.
+                        // so the entry is copied into the buffer until its end.
                         var entryData = new byte[entry.Length];
-                        entryStream.Read(entryData, 0, entryData.Length);
+                        entryStream.CopyTo(new MemoryStream(entryData));
 
                         // Productを確認して、所属ファイルを変更する
                         // ここから
@@ -294,7 +294,7 @@ namespace PELBEVAN.TD.Update
             bool highSpeedMode = true, bool clockBoost = true)
         {
             UpdateCpld(ieaFilePath, iedFilePath, cpldUpdateProgress);
-            UpdateFirmWareNG(firemwareFile, transferProgress, updateProgress, true, true);
+            UpdateFirmWareNG(firemwareFile, transferProgress, updateProgress, highSpeedMode, clockBoost);
         }
 
         [Obsolete]
@@ -528,7 +528,7 @@ namespace PELBEVAN.TD.Update
                 });
 
                 // Uses the obsolete path that sends BinaryDownloadFlash with no separate execute command.
-                UpdateFirmWare(firmwareFileData, innerTransferProgress, true, true);
+                UpdateFirmWare(firmwareFileData, innerTransferProgress, highSpeedMode, clockBoost);
 
                 // ファームウェア更新時のスキップ
                 // ※リブートが必要だが、その処理を省略している
@@ -549,10 +549,8 @@ namespace PELBEVAN.TD.Update
                     throw new Exception("The update file is broken.");
                 }
 
-                // The caller's highSpeedMode and clockBoost arguments are not passed on; true is
-                // always used for both.
                 Update(tcf.CpldIeaData, tcf.CpldIedData, tcf.FirmwareData,
-                    iProgress, true, true);
+                    iProgress, highSpeedMode, clockBoost);
             }
         }
 
