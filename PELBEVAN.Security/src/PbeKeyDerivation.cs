@@ -55,9 +55,9 @@ namespace PELBEVAN.Security
         {
             get
             {
-                var array = this.key.Take(this.key.Length).ToArray();
-                ProtectedMemory.Unprotect(array, MemoryProtectionScope.SameProcess);
-                return array;
+                var copy = this.key.Take(this.key.Length).ToArray();
+                ProtectedMemory.Unprotect(copy, MemoryProtectionScope.SameProcess);
+                return copy;
             }
 
             private set
@@ -71,9 +71,9 @@ namespace PELBEVAN.Security
         {
             get
             {
-                var array = this.iv.Take(this.iv.Length).ToArray();
-                ProtectedMemory.Unprotect(array, MemoryProtectionScope.SameProcess);
-                return array;
+                var copy = this.iv.Take(this.iv.Length).ToArray();
+                ProtectedMemory.Unprotect(copy, MemoryProtectionScope.SameProcess);
+                return copy;
             }
 
             private set
