@@ -90,9 +90,8 @@ namespace TdUpdater
                 // re-enables the grid even when enumeration throws.
                 await Task.Run(() =>
                 {
-                    var enumerator = TdDeviceEnumerator.Enumerate().ToArray();
-                    ITdDevice[] devices = enumerator;
-                    Devices = enumerator;
+                    ITdDevice[] devices = TdDeviceEnumerator.Enumerate().ToArray();
+                    Devices = devices;
                     return devices;
                 });
 
@@ -131,11 +130,9 @@ namespace TdUpdater
 
         private void ShowVersionDialog()
         {
-            var th = Properties.Resources.AboutVersion;
-
             var messageBox = new CustomMessageBox(this)
             {
-                Caption = th,
+                Caption = Properties.Resources.AboutVersion,
                 Button = MessageBoxButton.OK,
                 Image = MessageBoxImage.None
             };
@@ -224,9 +221,9 @@ namespace TdUpdater
 
             if (!File.Exists(UpdateFilePath))
             {
-                var str = string.Format(Properties.Resources.Message_NoFile,
+                var noFileMessage = string.Format(Properties.Resources.Message_NoFile,
                     version.SimpleString);
-                SetGuidance(Colors.Black, str);
+                SetGuidance(Colors.Black, noFileMessage);
                 SetForcus(fileSelectButton);
                 return false;
             }
@@ -250,10 +247,10 @@ namespace TdUpdater
                 return false;
             }
 
-            var str2 = string.Format(Properties.Resources.Message_UpdateReady,
+            var readyMessage = string.Format(Properties.Resources.Message_UpdateReady,
                 version.SimpleString,
                 newVersoin.SimpleString);
-            SetGuidance(Colors.Black, str2);
+            SetGuidance(Colors.Black, readyMessage);
             SetForcus(startButton);
             return true;
         }
