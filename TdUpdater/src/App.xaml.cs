@@ -50,7 +50,7 @@ namespace TdUpdater
         }
 
         /// <summary>
-        /// リソースは現在のカルチャーからエ
+        /// リソース文字列を現在のカルチャーで CSV ファイルにエクスポートします。
         /// </summary>
         [Conditional("DEBUG")]
         private static void ExportStringResources()
