@@ -91,7 +91,7 @@ namespace PELBEVAN.IO
     /// RegisterDeviceNotification のフィルタにも使います
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    public class DEV_BROADCAST_DEVICEINTERFACE_1
+    public class DEV_BROADCAST_DEVICEINTERFACE
     {
         public int size;
         public DeviceType deviceType;

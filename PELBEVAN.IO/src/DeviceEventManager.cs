@@ -184,8 +184,8 @@ namespace PELBEVAN.IO
             {
 
                 case DeviceType.DeviceInterface:
-                    var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE_1();
-                    System.Runtime.InteropServices.Marshal.PtrToStructure<DEV_BROADCAST_DEVICEINTERFACE_1>(lParam, deviceInterface);
+                    var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE();
+                    System.Runtime.InteropServices.Marshal.PtrToStructure<DEV_BROADCAST_DEVICEINTERFACE>(lParam, deviceInterface);
                     return deviceInterface;
 
                 case DeviceType.Volume:
@@ -227,8 +227,8 @@ namespace PELBEVAN.IO
                         return (null);
 
                     case DeviceType.DeviceInterface:
-                        var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE_1();
-                        System.Runtime.InteropServices.Marshal.PtrToStructure<DEV_BROADCAST_DEVICEINTERFACE_1>(lParam, deviceInterface);
+                        var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE();
+                        System.Runtime.InteropServices.Marshal.PtrToStructure<DEV_BROADCAST_DEVICEINTERFACE>(lParam, deviceInterface);
                         return deviceInterface.name;
 
                 }

@@ -265,13 +265,13 @@ namespace TdDataPicker
             public string Serial { get; private set; }
             public Guid Guid { get; private set; }
 
-            public DEV_BROADCAST_DEVICEINTERFACE_1 Raw { get; private set; }
+            public DEV_BROADCAST_DEVICEINTERFACE Raw { get; private set; }
 
             protected DeviceInterface()
             {
             }
 
-            public DeviceInterface(DEV_BROADCAST_DEVICEINTERFACE_1 rawDeviceInterface)
+            public DeviceInterface(DEV_BROADCAST_DEVICEINTERFACE rawDeviceInterface)
             {
                 this.Raw = rawDeviceInterface;
                 this._Parse(rawDeviceInterface.name);
@@ -308,7 +308,7 @@ namespace TdDataPicker
 
         private void DeviceEventManager_OnDeviceArrivalAction(object obj)
         {
-            var rawDeviceInterface = obj as DEV_BROADCAST_DEVICEINTERFACE_1;
+            var rawDeviceInterface = obj as DEV_BROADCAST_DEVICEINTERFACE;
             if (rawDeviceInterface == null) {
                 return;
             }
@@ -321,7 +321,7 @@ namespace TdDataPicker
 
         private async void DeviceEventManager_OnDeviceRemoveCompletAction(object obj)
         {
-            var rawDeviceInterface = obj as DEV_BROADCAST_DEVICEINTERFACE_1;
+            var rawDeviceInterface = obj as DEV_BROADCAST_DEVICEINTERFACE;
             if (rawDeviceInterface == null) {
                 return;
             }

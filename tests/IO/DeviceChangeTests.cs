@@ -44,7 +44,7 @@ namespace Tests.IO
                 Marshal.PtrToStructure(lParam, hdr);
                 Assert.Equal(DeviceType.DeviceInterface, hdr.deviceType);
 
-                var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE_1();
+                var deviceInterface = new DEV_BROADCAST_DEVICEINTERFACE();
                 Marshal.PtrToStructure(lParam, deviceInterface);
                 Assert.Equal(DeviceType.DeviceInterface, deviceInterface.deviceType);
                 Assert.Equal(classGuid, deviceInterface.classGuid);
