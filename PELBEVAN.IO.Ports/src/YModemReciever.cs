@@ -115,24 +115,24 @@ namespace PELBEVAN.IO.Ports
 
             if (data == Control.CAN)
             {
-                this.Send((Control)(byte)ControlChar.ACK);
+                this.Send(Control.ACK);
                 throw new XModemCanceledException();
             }
 
             if (data != Control.SOH && data != Control.STX) return false;
 
             var blockLength = this.GetBLockLengthFromControl(data);
-            var blockLength3 = blockLength + 4;
-            var temp = RecieveBytes(blockLength3);
-            if (temp.Length != blockLength3) return false;
-            if (temp[0] != (byte)~temp[1]) return false;
-            var blockLength2 = temp.Length - 2;
+            var packetLength = blockLength + 4;
+            var packet = RecieveBytes(packetLength);
+            if (packet.Length != packetLength) return false;
+            if (packet[0] != (byte)~packet[1]) return false;
+            var crcOffset = packet.Length - 2;
 
-            if ((temp[blockLength2] << 8 | temp[blockLength2 + 1]) != XModemCrc.Get(temp, 2, blockLength)) return false;
+            if ((packet[crcOffset] << 8 | packet[crcOffset + 1]) != XModemCrc.Get(packet, 2, blockLength)) return false;
 
             blockData = new byte[blockLength];
-            blockNumber = temp[0];
-            Array.Copy(temp, 2, blockData, 0, blockLength);
+            blockNumber = packet[0];
+            Array.Copy(packet, 2, blockData, 0, blockLength);
             return true;
         }
 
@@ -220,7 +220,7 @@ namespace PELBEVAN.IO.Ports
         private void _DoWork(Func<YModemDataInfo, YModemData> fileCreater, Action<YModemData> fileDisposer)
         {
             this.iSerialWriterReader.DiscardInBuffer();
-            var sw = DateTime.Now;
+            var startTime = DateTime.Now;
             var index = 0;
             while (true)
             {
@@ -245,17 +245,17 @@ namespace PELBEVAN.IO.Ports
                     this.Send(Control.ACK);
                     break;
                 }
-                var dtStrings = Encoding.UTF8.GetString(blockData).Split(new char[] { ' ', '\0' });
+                var headerFields = Encoding.UTF8.GetString(blockData).Split(new char[] { ' ', '\0' });
 
-                var fileName = dtStrings[0];
+                var fileName = headerFields[0];
                 if (string.IsNullOrEmpty(fileName))
                 {
                     this.Send(Control.ACK);
                     break;
                 }
 
-                int? fileSize = (2 > dtStrings.Length || dtStrings[1].Length == 0)
-                		? default(int?) : int.Parse(dtStrings[1]);
+                int? fileSize = (2 > headerFields.Length || headerFields[1].Length == 0)
+                		? default(int?) : int.Parse(headerFields[1]);
 
                 this.Send(Control.ACK);
                 this.blockCount++;
@@ -272,8 +272,8 @@ namespace PELBEVAN.IO.Ports
                 {
                     fileDisposer(data);
                 }
-                Trace.WriteLine($"YModemRecieve:FileEnd({++index}):{(DateTime.Now - sw).TotalMilliseconds:g0}[msec]");
-                sw = DateTime.Now;
+                Trace.WriteLine($"YModemRecieve:FileEnd({++index}):{(DateTime.Now - startTime).TotalMilliseconds:g0}[msec]");
+                startTime = DateTime.Now;
             }
         }
 
