@@ -53,7 +53,7 @@ namespace PELBEVAN.IO.Ports
             {
                 using (var bw = new BinaryWriter(ms, Encoding.ASCII, true))
                 {
-                    if (data.Length == 128)
+                    if (data.Length == YModemBase.SmallBlockDataSize)
                     {
                         bw.Write((byte)Control.SOH);
                     }
@@ -82,12 +82,12 @@ namespace PELBEVAN.IO.Ports
                 if (tryCount++ == MaxTryCount) throw new XModemRetryOverException();
                 this.CheckCancel();
                 this.Send(block);
-                var data2 = this.RecieveControl();
-                if (data2 == Control.CAN)
+                var reply = this.RecieveControl();
+                if (reply == Control.CAN)
                 {
                     throw new XModemCanceledException();
                 }
-                result = (TransferResult)data2;
+                result = (TransferResult)reply;
                 Trace.WriteLine($"SendBlock() : Block={this.blockCount}, Length={block.Length}, Result={result}, TryCount={tryCount}");
             }
             while (result == TransferResult.Nak);
@@ -126,12 +126,12 @@ namespace PELBEVAN.IO.Ports
         private void SendDummyHeader()
         {
             this.blockCount = 0;
-            byte[] temp = new byte[YModemBase.SmallBlockDataSize];
+            byte[] dummyHeader = new byte[YModemBase.SmallBlockDataSize];
             TransferResult result;
             do
             {
                 this.CheckCancel();
-                result = this.SendBlock(temp);
+                result = this.SendBlock(dummyHeader);
             }
             while (result != TransferResult.Ack && result != TransferResult.Can);
         }
