@@ -8,8 +8,6 @@ using System.Threading;
 using PELBEVAN.Security;
 using PELBEVAN.Utilities;
 
-using Enumrable = System.Linq.Enumerable;
-
 namespace PELBEVAN.IO.Ports
 {
     public abstract class YModemBase
@@ -80,7 +78,7 @@ namespace PELBEVAN.IO.Ports
             {
                 var restDataCount = bytesCount - result.Length;
                 var data = this.iSerialWriterReader.ReadBytes(restDataCount);
-                result = Enumrable.ToArray(Enumrable.Concat(result, data));
+                result = Enumerable.ToArray(Enumerable.Concat(result, data));
             }
             Trace.WriteLine($"YModem:RecieveBytes:Length={result.Length}\n{DebugUtility.Dump(result,"\n",144)}");
             return result;

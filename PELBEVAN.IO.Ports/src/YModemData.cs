@@ -11,8 +11,7 @@ namespace PELBEVAN.IO.Ports
         public YModemData(Stream stream, string fileName)
         {
             this.Stream = stream;
-            var prop = new YModemDataInfo { Name = fileName};
-            this.Property = prop;
+            this.Property = new YModemDataInfo { Name = fileName};
         }
 
         public YModemData(Stream stream, YModemDataInfo dataInfo)
