@@ -42,7 +42,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
         static string GetProductString(int deviceNumber, SIUSBXP.SI_RETURN flags)
         {
             // Room for 256 characters is reserved before the driver fills the buffer.
-            StringBuilder value = new StringBuilder(256);
+            StringBuilder value = new StringBuilder(SIUSBXP.SI_MAX_DEVICE_STRLEN);
             Test(SIUSBXP.SI_GetProductString((uint)deviceNumber, value, flags));
             return value.ToString();
         }
@@ -225,7 +225,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
         {
             // Requests above 65536 bytes are rejected before any buffer is allocated or the driver
             // is called.
-            if (65536 < bytesToRead) { throw new ArgumentOutOfRangeException(); }
+            if (SIUSBXP.SI_MAX_READ_SIZE < bytesToRead) { throw new ArgumentOutOfRangeException(); }
             byte[] buffer = new byte[bytesToRead];
             uint rxd;
             Test(SIUSBXP.SI_Read(this.handle, buffer, (uint)bytesToRead, out rxd, IntPtr.Zero));
@@ -272,7 +272,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
         public int Write(byte[] buffer)
         {
             // Writes longer than 4096 bytes are rejected before the driver call.
-            if (4096 < buffer.Length) { throw new ArgumentOutOfRangeException(); }
+            if (SIUSBXP.SI_MAX_WRITE_SIZE < buffer.Length) { throw new ArgumentOutOfRangeException(); }
             uint numTx;
             Test(SIUSBXP.SI_Write(this.handle, buffer, (uint)buffer.Length, out numTx, IntPtr.Zero));
             // This is the count the driver reports as sent, which can differ from buffer.Length.
@@ -325,7 +325,7 @@ namespace PELBEVAN.IO.Ports.UsbExpress
         /// </summary>
         public string GetDeviceProductString()
         {
-            StringBuilder lpvDeviceString = new StringBuilder(256);
+            StringBuilder lpvDeviceString = new StringBuilder(SIUSBXP.SI_MAX_DEVICE_STRLEN);
             byte numBytesReturn;
             Test(SIUSBXP.SI_GetDeviceProductString(this.handle, lpvDeviceString, out numBytesReturn, true));
             return lpvDeviceString.ToString();
