@@ -115,25 +115,25 @@ namespace PELBEVAN.TD.Update
         {
             get
             {
-                TdTbf fw, ie, ie2;
+                TdTbf fw, iea, ied;
                 try
                 {
                     // Parsing a null or malformed image throws, and the catch below turns that
                     // into false.
                     fw = new TdTbf(FirmwareData, true);
-                    ie = new TdTbf(CpldIeaData, true);
-                    ie2 = new TdTbf(CpldIedData, true);
+                    iea = new TdTbf(CpldIeaData, true);
+                    ied = new TdTbf(CpldIedData, true);
                     // An undefined revision is only logged; the package is still considered valid.
                     if (fw.Revision == TdVersion.Default ||
-                        ie.Revision == TdVersion.Default ||
-                        ie2.Revision == TdVersion.Default)
+                        iea.Revision == TdVersion.Default ||
+                        ied.Revision == TdVersion.Default)
                     {
                         Trace.WriteLine("TdTcf : Revision is undefined.");
                     }
 
                     // IEA and IED images must carry the same revision because they are always
                     // written as a pair.
-                    if (ie.Revision != ie2.Revision)
+                    if (iea.Revision != ied.Revision)
                     {
                         return false;
                     }
@@ -458,14 +458,14 @@ namespace PELBEVAN.TD.Update
         /// </summary>
         private bool IsCpldTheSameVersion(byte[] ieaFileData, byte[] iedFileData)
         {
-            var ieTbf = new TdTbf(ieaFileData, false);
+            var ieaTbf = new TdTbf(ieaFileData, false);
             var iedTbf = new TdTbf(iedFileData, false);
-            if (ieTbf.Revision != iedTbf.Revision)
+            if (ieaTbf.Revision != iedTbf.Revision)
             {
                 throw new Exception("IEA&IED version mismutch.");
             }
 
-            return device.VersionOfCpld == ieTbf.Revision;
+            return device.VersionOfCpld == ieaTbf.Revision;
         }
 
         public void Update(byte[] ieaFileData, byte[] iedFileData, byte[] firmwareFileData,
