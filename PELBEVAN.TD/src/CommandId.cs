@@ -6,7 +6,7 @@ namespace PELBEVAN.TD
 	/// Command numbers sent to the device; the values belong to the wire protocol and must not be
 	/// renumbered.
 	/// </summary>
-	public enum CommandId4 : ushort
+	public enum CommandId : ushort
 	{
 		// Polling.
 		Polling = 0x0001,

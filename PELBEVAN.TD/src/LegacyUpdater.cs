@@ -72,7 +72,7 @@ namespace PELBEVAN.TD
         /// Sends a command line, waits 500 ms, streams the data in 4096-byte blocks, then blocks
         /// until the device sends its reply line.
         /// </summary>
-        private TdCommandResponse SendBinaryData(CommandId4 commandCode, byte[] data)
+        private TdCommandResponse SendBinaryData(CommandId commandCode, byte[] data)
         {
             device.DiscardInBuffer();
             device.DiscardOutBuffer();
@@ -133,7 +133,7 @@ namespace PELBEVAN.TD
                 //////////////////////
                 //Header
 
-                var response1 = this.SendBinaryData(CommandId4.PanaHeaderRecieve, headerBytes);
+                var response1 = this.SendBinaryData(CommandId.PanaHeaderRecieve, headerBytes);
 
                 Trace.WriteLine(response1.CommandNumber.ToString() + response1.DataString);
                 Thread.Sleep(1000);
@@ -141,7 +141,7 @@ namespace PELBEVAN.TD
                 //////////////////////
                 //Body
 
-                var response2 = this.SendBinaryData(CommandId4.PanaBinaryRecieve, bodyBytes);
+                var response2 = this.SendBinaryData(CommandId.PanaBinaryRecieve, bodyBytes);
 
                 Trace.WriteLine(response2.CommandNumber.ToString() + response2.DataString);
                 Thread.Sleep(1000);
@@ -152,7 +152,7 @@ namespace PELBEVAN.TD
                 device.ReadTimeout = 900000;
                 // The final command may run long, so the read timeout is raised to 900000 ms (15
                 // minutes) just before it is sent.
-                var commandRequestEnd = new TdCommandRequest(1, (CommandId4)9903, string.Empty,this.Bcc);
+                var commandRequestEnd = new TdCommandRequest(1, (CommandId)9903, string.Empty,this.Bcc);
                 device.WriteLine(commandRequestEnd.RequestString);
 
                 var response3 = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);

@@ -12,7 +12,7 @@ namespace PELBEVAN.TD
                 public int Id { get; set; }
                 public bool Bcc { get; set; } = true;
 
-                public CommandId4 CommandNumber { get; set; }
+                public CommandId CommandNumber { get; set; }
 
 
                 /// <summary>

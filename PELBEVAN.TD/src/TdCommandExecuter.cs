@@ -47,7 +47,7 @@ namespace PELBEVAN.TD
                                         throw new ArgumentException();
                                 }
 
-                                this.Execute(CommandId4.BaudRate, parameter);
+                                this.Execute(CommandId.BaudRate, parameter);
                                 baudRate = value;
                         }
                 }
@@ -79,12 +79,12 @@ namespace PELBEVAN.TD
                         port.Close();
                 }
 
-                public TdCommandResponse Execute(CommandId4 commandNumber)
+                public TdCommandResponse Execute(CommandId commandNumber)
                 {
                         return this.Execute(commandNumber, "");
                 }
 
-                public TdCommandResponse Execute(CommandId4 commandNumber, string commandDataString)
+                public TdCommandResponse Execute(CommandId commandNumber, string commandDataString)
                 {
                         return Execute(commandNumber, commandDataString, CancellationToken.None);
                 }
@@ -94,7 +94,7 @@ namespace PELBEVAN.TD
                 /// NAK errors; any other failure is wrapped at once. The cancellation token is
                 /// passed on but never checked in the shown code.
                 /// </summary>
-                public TdCommandResponse Execute(CommandId4 commandNumber, string commandDataString, CancellationToken cancellationToken)
+                public TdCommandResponse Execute(CommandId commandNumber, string commandDataString, CancellationToken cancellationToken)
                 {
 
                         Exception exception = null;
@@ -123,7 +123,7 @@ namespace PELBEVAN.TD
                         throw new TdCommandException(exception);
                 }
 
-                private TdCommandResponse _Execute(CommandId4 commandNumber, string commandDataString, CancellationToken cancellationToken)
+                private TdCommandResponse _Execute(CommandId commandNumber, string commandDataString, CancellationToken cancellationToken)
                 {
                         try
                         {
@@ -170,7 +170,7 @@ namespace PELBEVAN.TD
                         if (commandString.Length < CommandIdLength)
                                 throw new ArgumentException();
 
-                        var commandNumber = (CommandId4)(UInt16)Int32.Parse(commandString.Substring(0, CommandIdLength));
+                        var commandNumber = (CommandId)(UInt16)Int32.Parse(commandString.Substring(0, CommandIdLength));
                         var commandDataString = commandString.Substring(CommandIdLength);
                         return this.Execute(commandNumber, commandDataString);
                 }
@@ -192,7 +192,7 @@ namespace PELBEVAN.TD
                 /// <summary>
                 /// commandIdで指定される数値を取得する
                 /// </summary>
-                public int GetIntValue(CommandId4 commandId)
+                public int GetIntValue(CommandId commandId)
                 {
                         var response = this.Execute(commandId);
                         // NumberStyles.None accepts digits only, so a sign, spaces or an empty
@@ -203,7 +203,7 @@ namespace PELBEVAN.TD
                 /// <summary>
                 /// commandIdで指定される数値を設定する
                 /// </summary>
-                public void SetIntValue(CommandId4 commandId, int value)
+                public void SetIntValue(CommandId commandId, int value)
                 {
                         // D6 pads to six digits, so 42 becomes "000042"; values over 999999 or
                         // negative values give another length and are rejected.
@@ -216,7 +216,7 @@ namespace PELBEVAN.TD
                 /// <summary>
                 /// commandIdで指定される数値を取得する
                 /// </summary>
-                public bool GetBoolValue(CommandId4 commandId)
+                public bool GetBoolValue(CommandId commandId)
                 {
                         var value = this.GetIntValue(commandId);
                         // Any non-zero value reads as true.
@@ -226,7 +226,7 @@ namespace PELBEVAN.TD
                 /// <summary>
                 /// commandIdで指定される数値を設定する
                 /// </summary>
-                public void SetBoolValue(CommandId4 commandId, bool value)
+                public void SetBoolValue(CommandId commandId, bool value)
                 {
                         var intValue = value ? 1 : 0;
                         this.SetIntValue(commandId, intValue);
@@ -273,7 +273,7 @@ namespace PELBEVAN.TD
                 /// The start command is sent without a checksum and without waiting for a reply;
                 /// the only reply read is the one after all data is written.
                 /// </summary>
-                private TdCommandResponse SendBinaryData(CommandId4 commandCode, byte[] data, IProgress<int> iProgress = null)
+                private TdCommandResponse SendBinaryData(CommandId commandCode, byte[] data, IProgress<int> iProgress = null)
                 {
                         try
                         {
@@ -335,15 +335,15 @@ namespace PELBEVAN.TD
                         var header = MakeUpdateHeader(data);
 
                         //2. Send header
-                        this.SendBinaryData(CommandId4.PanaHeaderRecieve, header);
+                        this.SendBinaryData(CommandId.PanaHeaderRecieve, header);
 
                         //3. Send BinaryData
                         System.Threading.Thread.Sleep(1000);
-                        this.SendBinaryData(CommandId4.PanaBinaryRecieve, data, iProgress);
+                        this.SendBinaryData(CommandId.PanaBinaryRecieve, data, iProgress);
 
                         //4. execute firmUpdateExecute
                         System.Threading.Thread.Sleep(1000);
-                        this.Execute(CommandId4.PanaExecuteUpdate);
+                        this.Execute(CommandId.PanaExecuteUpdate);
                 }
 
                 /// <summary>

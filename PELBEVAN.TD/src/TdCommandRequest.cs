@@ -12,7 +12,7 @@ namespace PELBEVAN.TD
                 private const UInt16 MinCommandNumber = 0;
                 private const UInt16 MaxCommandNumber = 9999;
 
-                public TdCommandRequest(int id, CommandId4 commandNumber, string data, bool bcc)
+                public TdCommandRequest(int id, CommandId commandNumber, string data, bool bcc)
                 {
                         this.Id = id;
                         this.CommandNumber = commandNumber;
@@ -20,7 +20,7 @@ namespace PELBEVAN.TD
                         this.Bcc = bcc;
                 }
 
-                public TdCommandRequest(CommandId4 commandNumber, string data)
+                public TdCommandRequest(CommandId commandNumber, string data)
                     : this(1, commandNumber, data, bcc: true)
                 {
 
@@ -36,7 +36,7 @@ namespace PELBEVAN.TD
                 /// optional checksum. Id 1, command 12, data "A" gives "#010012A" plus two hex
                 /// digits.
                 /// </summary>
-                protected string GetString(int id, CommandId4 commandNumber, string data)
+                protected string GetString(int id, CommandId commandNumber, string data)
                 {
                         if (id < MinId || MaxId < id)
                         {

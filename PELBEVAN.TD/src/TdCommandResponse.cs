@@ -87,7 +87,7 @@ namespace PELBEVAN.TD
 
                         // Fields are set only after all checks pass; a non-numeric id or command
                         // number throws FormatException here, which is not a response exception.
-                        this.CommandNumber = (CommandId4)UInt16.Parse(commandNumberString);
+                        this.CommandNumber = (CommandId)UInt16.Parse(commandNumberString);
                         this.Id = Int32.Parse(idString);
                         this.DataBytes = dataBytes;
 

@@ -82,7 +82,7 @@ namespace PELBEVAN.TD
 
 		private void ForciblyBccMode()
 		{
-			this.CommandExecuter.Execute( CommandId4.ForceChangeBcc, "1" );
+			this.CommandExecuter.Execute( CommandId.ForceChangeBcc, "1" );
 		}
 
 		private void GetBasicInfos()
@@ -282,7 +282,7 @@ namespace PELBEVAN.TD
 
 		private void GetModel()
 		{
-			this.Model = this.CommandExecuter.Execute( CommandId4.Model ).DataString;
+			this.Model = this.CommandExecuter.Execute( CommandId.Model ).DataString;
 		}
 
 		/// <summary>
@@ -293,7 +293,7 @@ namespace PELBEVAN.TD
 		{
 			try
 			{
-				var version = this.CommandExecuter.Execute( CommandId4.Version ).DataString.Split( '.' );
+				var version = this.CommandExecuter.Execute( CommandId.Version ).DataString.Split( '.' );
 				var major = version[ 0 ];
 				string minor, revision, versionString;
 
@@ -320,7 +320,7 @@ namespace PELBEVAN.TD
 
 		private void GetOemCode()
 		{
-			var code = this.CommandExecuter.Execute( CommandId4.OemCode ).DataString;
+			var code = this.CommandExecuter.Execute( CommandId.OemCode ).DataString;
 			// Throws on a non-numeric reply; the number is cast to OemCode even when no enum
 			// member matches it.
 			this.OemCode = (OemCode)UInt16.Parse( code );
@@ -329,23 +329,23 @@ namespace PELBEVAN.TD
 		[Obsolete]
 		private void GetProductSerial()
 		{
-			this.productSerial = this.CommandExecuter.Execute( CommandId4.ProductSerial ).DataString;
+			this.productSerial = this.CommandExecuter.Execute( CommandId.ProductSerial ).DataString;
 		}
 
 		[Obsolete]
 		private void SetProductSerial( String productSerial )
 		{
-			this.CommandExecuter.Execute( CommandId4.ProductSerial, productSerial );
+			this.CommandExecuter.Execute( CommandId.ProductSerial, productSerial );
 		}
 
 		private void GetUnitId()
 		{
-			this.unitId = this.CommandExecuter.Execute( CommandId4.UnitId ).DataString;
+			this.unitId = this.CommandExecuter.Execute( CommandId.UnitId ).DataString;
 		}
 
 		private void SetUnitId( String unitId )
 		{
-			this.CommandExecuter.Execute( CommandId4.UnitId, unitId );
+			this.CommandExecuter.Execute( CommandId.UnitId, unitId );
 		}
 
 		public bool VendorMode
@@ -374,10 +374,10 @@ namespace PELBEVAN.TD
 
 		private void EnterToVendorMode()
 		{
-			this.CommandExecuter.Execute( CommandId4.VendorMode, "1" );
+			this.CommandExecuter.Execute( CommandId.VendorMode, "1" );
 
-			this.FirmwareVersionString = this.CommandExecuter.Execute( CommandId4.VendFirmVer ).DataString;
-			this.CpldVersionString = this.CommandExecuter.Execute( CommandId4.VendPldVer ).DataString;
+			this.FirmwareVersionString = this.CommandExecuter.Execute( CommandId.VendFirmVer ).DataString;
+			this.CpldVersionString = this.CommandExecuter.Execute( CommandId.VendPldVer ).DataString;
 		}
 
 		private void ThrowIfNotInVendorMode()
@@ -393,7 +393,7 @@ namespace PELBEVAN.TD
 		/// </summary>
 		public IReadOnlyList<YModemData> GetAllMemoDatas( IProgress<XModemProgressInfo> iProgress )
 		{
-			this.CommandExecuter.Execute( CommandId4.GetAllMemo );
+			this.CommandExecuter.Execute( CommandId.GetAllMemo );
 			var responses = this.CommandExecuter.RecieveFileToStream( CancellationToken.None, iProgress );
 			Thread.Sleep( DelayAfterGetAllMemo );
 			return responses;
@@ -413,7 +413,7 @@ namespace PELBEVAN.TD
 
 			while ( true )
 			{
-				this.CommandExecuter.Execute( CommandId4.TestYmodemDownload );
+				this.CommandExecuter.Execute( CommandId.TestYmodemDownload );
 				this.CommandExecuter.RecieveFileToStream( CancellationToken.None, xmodemProgress );
 				Thread.Sleep( DownloadLoopDelay );
 			}
@@ -436,13 +436,13 @@ namespace PELBEVAN.TD
 
 			var roundedTimeString = roundedTime.ToString( RtcDayTimeFormat );
 
-			this.CommandExecuter.Execute( CommandId4.RtcDayTime, roundedTimeString );
+			this.CommandExecuter.Execute( CommandId.RtcDayTime, roundedTimeString );
 		}
 
 		private DateTime GetRtcDayTime()
 		{
 			// The two-digit year is parsed through the current culture's calendar.
-			return DateTime.ParseExact( this.CommandExecuter.Execute( CommandId4.RtcDayTime ).DataString, RtcDayTimeFormat, null );
+			return DateTime.ParseExact( this.CommandExecuter.Execute( CommandId.RtcDayTime ).DataString, RtcDayTimeFormat, null );
 		}
 
 		public DateTime RtcDayTime
@@ -537,14 +537,14 @@ namespace PELBEVAN.TD
 
 		public bool KeyLock
 		{
-			get { return this.CommandExecuter.GetBoolValue( CommandId4.KeyLock ); }
-			set { this.CommandExecuter.SetBoolValue( CommandId4.KeyLock, value ); }
+			get { return this.CommandExecuter.GetBoolValue( CommandId.KeyLock ); }
+			set { this.CommandExecuter.SetBoolValue( CommandId.KeyLock, value ); }
 		}
 
 		public bool BodyLock
 		{
-			get { return this.CommandExecuter.GetBoolValue( CommandId4.BodyLock ); }
-			set { this.CommandExecuter.SetBoolValue( CommandId4.BodyLock, value ); }
+			get { return this.CommandExecuter.GetBoolValue( CommandId.BodyLock ); }
+			set { this.CommandExecuter.SetBoolValue( CommandId.BodyLock, value ); }
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace Tests.Support
         {
             public string Line;
             public int Id;
-            public CommandId4 Command;
+            public CommandId Command;
             public string Data;
         }
 
@@ -45,16 +45,16 @@ namespace Tests.Support
         public List<Request> Requests { get; } = new List<Request>();
 
         /// <summary>Data part of the ACK reply to a command and its data.</summary>
-        public Func<CommandId4, string, string> Reply { get; set; } = (command, data) => "";
+        public Func<CommandId, string, string> Reply { get; set; } = (command, data) => "";
 
         /// <summary>Whole reply lines (without "\r") used, one per request, before <see cref="Reply"/>; null stays silent.</summary>
         public Queue<string> RawReplies { get; } = new Queue<string>();
 
         /// <summary>Files (name, content) sent by YModem after the ACK to the command.</summary>
-        public Dictionary<CommandId4, IList<KeyValuePair<string, byte[]>>> Downloads { get; } = new Dictionary<CommandId4, IList<KeyValuePair<string, byte[]>>>();
+        public Dictionary<CommandId, IList<KeyValuePair<string, byte[]>>> Downloads { get; } = new Dictionary<CommandId, IList<KeyValuePair<string, byte[]>>>();
 
         /// <summary>Commands after whose ACK a YModem batch is received.</summary>
-        public HashSet<CommandId4> Uploads { get; } = new HashSet<CommandId4>();
+        public HashSet<CommandId> Uploads { get; } = new HashSet<CommandId>();
 
         /// <summary>Files received by YModem, in order.</summary>
         public List<KeyValuePair<string, byte[]>> Received { get; } = new List<KeyValuePair<string, byte[]>>();
@@ -65,7 +65,7 @@ namespace Tests.Support
         /// <summary>The last fault of the device side, if any.</summary>
         public Exception Error { get; private set; }
 
-        public CommandId4[] Commands
+        public CommandId[] Commands
         {
             get { lock (this.Requests) return this.Requests.Select(r => r.Command).ToArray(); }
         }
@@ -104,7 +104,7 @@ namespace Tests.Support
 
         private void Answer(string text)
         {
-            var request = new Request { Line = text, Id = int.Parse(text.Substring(1, 2)), Command = (CommandId4)ushort.Parse(text.Substring(3, 4)) };
+            var request = new Request { Line = text, Id = int.Parse(text.Substring(1, 2)), Command = (CommandId)ushort.Parse(text.Substring(3, 4)) };
             var rest = text.Substring(7);
             var hasSum = rest.Length >= 2 && Frame(Ack, request.Id, (int)request.Command, rest.Substring(0, rest.Length - 2)) == Ack + text.Substring(1);
             request.Data = hasSum ? rest.Substring(0, rest.Length - 2) : rest;

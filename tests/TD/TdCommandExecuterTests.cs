@@ -31,12 +31,12 @@ namespace Tests.TD
         [Fact]
         public void Execute_FramesTheRequest_AndReturnsTheReplyData()
         {
-            this.device.Reply = (command, data) => command == CommandId4.Model ? "TD-01P" : "";
-            var response = this.executer.Execute(CommandId4.Model, "AB");
+            this.device.Reply = (command, data) => command == CommandId.Model ? "TD-01P" : "";
+            var response = this.executer.Execute(CommandId.Model, "AB");
 
             // "01" + "7001" + "AB": byte sum 428, low byte 0xAC.
             Assert.Equal("#017001ABAC", this.device.Requests.Single().Line);
-            Assert.Equal((CommandId4.Model, 1, "TD-01P"), (response.CommandNumber, response.Id, response.DataString));
+            Assert.Equal((CommandId.Model, 1, "TD-01P"), (response.CommandNumber, response.Id, response.DataString));
         }
 
         [Fact]
@@ -44,7 +44,7 @@ namespace Tests.TD
         {
             Assert.Throws<ArgumentException>(() => this.executer.BaudRate = 57600);
             this.executer.BaudRate = 230400;
-            this.executer.SetIntValue(CommandId4.KeyLock, 42);
+            this.executer.SetIntValue(CommandId.KeyLock, 42);
 
             Assert.Equal(new[] { "9201:2", "5204:000042" }, this.device.Requests.Select(r => $"{(int)r.Command}:{r.Data}"));
             Assert.Equal(230400, this.host.BaudRate);
@@ -70,11 +70,11 @@ namespace Tests.TD
 
             if (inner == null)
             {
-                Assert.Equal("", this.executer.Execute(CommandId4.Model).DataString);
+                Assert.Equal("", this.executer.Execute(CommandId.Model).DataString);
             }
             else
             {
-                var ex = Assert.Throws<TdCommandException>(() => this.executer.Execute(CommandId4.Model));
+                var ex = Assert.Throws<TdCommandException>(() => this.executer.Execute(CommandId.Model));
                 Assert.IsType(inner, ex.InnerException);
             }
             Assert.Equal(requests, this.device.Requests.Count);
@@ -89,10 +89,10 @@ namespace Tests.TD
                 new KeyValuePair<string, byte[]>("FG-500_1234_Graph-00001.csv", Bytes(2500, 2)),
                 new KeyValuePair<string, byte[]>("FG-500_1234_Graph-00002.csv", Bytes(1024, 3)),
             };
-            this.device.Downloads[CommandId4.GetAllMemo] = files;
+            this.device.Downloads[CommandId.GetAllMemo] = files;
 
             // TdDevice.GetAllMemoDatas: the command, then the YModem batch.
-            this.executer.Execute(CommandId4.GetAllMemo);
+            this.executer.Execute(CommandId.GetAllMemo);
             var received = this.executer.RecieveFileToStream(CancellationToken.None, null);
 
             Assert.Equal(files.Select(f => f.Key), received.Select(r => r.Property.Name));
@@ -103,13 +103,13 @@ namespace Tests.TD
         [Fact]
         public void SendFile_ArrivesWhole_CompressedWithRawDeflateWhenAsked()
         {
-            this.device.Uploads.Add(CommandId4.CpldBinaryDownload);
+            this.device.Uploads.Add(CommandId.CpldBinaryDownload);
             var plain = Bytes(1500, 4);
             var firmware = Bytes(3000, 5);
 
-            this.executer.Execute(CommandId4.CpldBinaryDownload, "0");
+            this.executer.Execute(CommandId.CpldBinaryDownload, "0");
             this.executer.SendFile(plain, "IEA.tbf", false);
-            this.executer.Execute(CommandId4.CpldBinaryDownload, "1");
+            this.executer.Execute(CommandId.CpldBinaryDownload, "1");
             this.executer.SendFile(firmware, @"dir/Firm.tbf", true);
             this.device.Dispose(); // waits until the device has stored the last batch
 
@@ -133,7 +133,7 @@ namespace Tests.TD
             }
             finally { File.Delete(path); }
 
-            Assert.Equal(new[] { CommandId4.PanaHeaderRecieve, CommandId4.PanaBinaryRecieve, CommandId4.PanaExecuteUpdate }, this.device.Commands);
+            Assert.Equal(new[] { CommandId.PanaHeaderRecieve, CommandId.PanaBinaryRecieve, CommandId.PanaExecuteUpdate }, this.device.Commands);
             var wire = this.device.Wire.ToArray();
             var start = Encoding.ASCII.GetString(wire).IndexOf("#019901\r") + 8;
             var header = wire.Skip(start).Take(64).ToArray();

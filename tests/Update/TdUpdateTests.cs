@@ -37,10 +37,10 @@ namespace Tests.Update
             this.simulator = new TdDeviceSimulator(new InMemoryPort(this.host));
             var polls = 0;
             this.simulator.Reply = (command, data) =>
-                command == CommandId4.VendPldVer ? this.deviceCpld :
-                command == CommandId4.UpdateProgress ? (polls = polls % 2 + 1) * 50 + "" : "";
-            this.simulator.Uploads.Add(CommandId4.CpldBinaryDownload);
-            this.simulator.Uploads.Add(CommandId4.BinaryDownload);
+                command == CommandId.VendPldVer ? this.deviceCpld :
+                command == CommandId.UpdateProgress ? (polls = polls % 2 + 1) * 50 + "" : "";
+            this.simulator.Uploads.Add(CommandId.CpldBinaryDownload);
+            this.simulator.Uploads.Add(CommandId.BinaryDownload);
         }
 
         public void Dispose() => this.simulator.Dispose();

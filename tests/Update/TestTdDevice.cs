@@ -30,17 +30,17 @@ namespace Tests.Update
             get => this.vendorMode;
             set
             {
-                this.CommandExecuter.Execute(CommandId4.VendorMode, "1");
-                this.FirmwareVersionString = this.CommandExecuter.Execute(CommandId4.VendFirmVer).DataString;
-                this.CpldVersionString = this.CommandExecuter.Execute(CommandId4.VendPldVer).DataString;
+                this.CommandExecuter.Execute(CommandId.VendorMode, "1");
+                this.FirmwareVersionString = this.CommandExecuter.Execute(CommandId.VendFirmVer).DataString;
+                this.CpldVersionString = this.CommandExecuter.Execute(CommandId.VendPldVer).DataString;
                 this.vendorMode = value;
             }
         }
 
         public bool KeyLock
         {
-            get => this.CommandExecuter.GetBoolValue(CommandId4.KeyLock);
-            set => this.CommandExecuter.SetBoolValue(CommandId4.KeyLock, value);
+            get => this.CommandExecuter.GetBoolValue(CommandId.KeyLock);
+            set => this.CommandExecuter.SetBoolValue(CommandId.KeyLock, value);
         }
 
         public int ReadTimeout { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }

@@ -221,7 +221,7 @@ namespace PELBEVAN.TD.Update
 
             if (clockBoost)
             {
-                device.CommandExecuter.Execute(CommandId4.CpuCoreClock, "1");
+                device.CommandExecuter.Execute(CommandId.CpuCoreClock, "1");
                 System.Threading.Thread.Sleep(500);
             }
 
@@ -233,7 +233,7 @@ namespace PELBEVAN.TD.Update
 
             bool retryMode = true;
             string retryModeString = retryMode ? "1" : "0";
-            device.CommandExecuter.Execute(CommandId4.BinaryDownloadFlash, retryModeString);
+            device.CommandExecuter.Execute(CommandId.BinaryDownloadFlash, retryModeString);
 
             device.CommandExecuter.SendFile(firmwareFilePath, retryMode, default(CancellationToken), iProgress);
         }
@@ -250,7 +250,7 @@ namespace PELBEVAN.TD.Update
 
             if (clockBoost)
             {
-                device.CommandExecuter.Execute(CommandId4.CpuCoreClock, "1");
+                device.CommandExecuter.Execute(CommandId.CpuCoreClock, "1");
                 System.Threading.Thread.Sleep(500);
             }
 
@@ -262,7 +262,7 @@ namespace PELBEVAN.TD.Update
 
             bool retryMode = true;
             string retryModeString = retryMode ? "1" : "0";
-            device.CommandExecuter.Execute(CommandId4.BinaryDownloadFlash, retryModeString);
+            device.CommandExecuter.Execute(CommandId.BinaryDownloadFlash, retryModeString);
 
             device.CommandExecuter.SendFile(firmwareFileData, FirmwareFileName, retryMode, default(CancellationToken), iProgress);
         }
@@ -279,11 +279,11 @@ namespace PELBEVAN.TD.Update
             device.CommandExecuter.ComDevice.ReadTimeout = 20000;
             device.CommandExecuter.ComDevice.WriteTimeout = 20000;
 
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryDownload, "0");
+            device.CommandExecuter.Execute(CommandId.CpldBinaryDownload, "0");
             device.CommandExecuter.SendFile(ieaFilePath, false);
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryDownload, "1");
+            device.CommandExecuter.Execute(CommandId.CpldBinaryDownload, "1");
             device.CommandExecuter.SendFile(iedFilePath, false);
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryFlush);
+            device.CommandExecuter.Execute(CommandId.CpldBinaryFlush);
 
             WaitForUpdateFinish(iProgress);
         }
@@ -306,7 +306,7 @@ namespace PELBEVAN.TD.Update
 
             if (clockBoost)
             {
-                device.CommandExecuter.Execute(CommandId4.CpuCoreClock, "1");
+                device.CommandExecuter.Execute(CommandId.CpuCoreClock, "1");
                 System.Threading.Thread.Sleep(500);
             }
 
@@ -318,10 +318,10 @@ namespace PELBEVAN.TD.Update
 
             bool retryMode = true;
             string retryModeString = retryMode ? "1" : "0";
-            device.CommandExecuter.Execute(CommandId4.BinaryDownload, retryModeString);
+            device.CommandExecuter.Execute(CommandId.BinaryDownload, retryModeString);
 
             device.CommandExecuter.SendFile(targetFilePath, retryMode, default(CancellationToken), transferProgress);
-            device.CommandExecuter.Execute(CommandId4.BinaryFlash);
+            device.CommandExecuter.Execute(CommandId.BinaryFlash);
             WaitForUpdateFinish(updateProgress);
         }
 
@@ -336,7 +336,7 @@ namespace PELBEVAN.TD.Update
             do
             {
                 Thread.Sleep(PoolingIntervalForUpdate);
-                var commandData = (TdCommandData)device.CommandExecuter.Execute(CommandId4.UpdateProgress);
+                var commandData = (TdCommandData)device.CommandExecuter.Execute(CommandId.UpdateProgress);
                 updatePercent = int.Parse(commandData.DataString);
                 iProgress.Report(updatePercent);
             } while (updatePercent < 100);
@@ -364,7 +364,7 @@ namespace PELBEVAN.TD.Update
         {
             // Iea
             progressInfo.CurrentStep++;
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryDownload, "0");
+            device.CommandExecuter.Execute(CommandId.CpldBinaryDownload, "0");
             device.CommandExecuter.SendFile(ieaFileData, IeaFileName, false);
             // The send does not report progress, so the step is shown as finished once the
             // transfer returns.
@@ -373,14 +373,14 @@ namespace PELBEVAN.TD.Update
 
             // Ied
             progressInfo.CurrentStep++;
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryDownload, "1");
+            device.CommandExecuter.Execute(CommandId.CpldBinaryDownload, "1");
             device.CommandExecuter.SendFile(iedFileData, IedFileName, false);
             progressInfo.StepProgress = 100; // 1ステップが早く終わるので、見える用に。
             System.Threading.Thread.Sleep(DurationToWaitForDislay);
 
             // Exec
             progressInfo.CurrentStep++;
-            device.CommandExecuter.Execute(CommandId4.CpldBinaryFlush);
+            device.CommandExecuter.Execute(CommandId.CpldBinaryFlush);
 
             // 進捗の監視
             var innerIProgress = new Progress<int>((x) => 
@@ -423,7 +423,7 @@ namespace PELBEVAN.TD.Update
             // setting waits 500 ms.
             if (clockBoost)
             {
-                device.CommandExecuter.Execute(CommandId4.CpuCoreClock, "1");
+                device.CommandExecuter.Execute(CommandId.CpuCoreClock, "1");
                 System.Threading.Thread.Sleep(500);
             }
 
@@ -434,7 +434,7 @@ namespace PELBEVAN.TD.Update
             }
 
             string retryModeString = "1";
-            device.CommandExecuter.Execute(CommandId4.BinaryDownload, retryModeString);
+            device.CommandExecuter.Execute(CommandId.BinaryDownload, retryModeString);
             device.CommandExecuter.SendFile(firmwareFileData, FirmwareFileName, true,
                 default(CancellationToken), innerTransferIProgress);
 
@@ -448,7 +448,7 @@ namespace PELBEVAN.TD.Update
                 progressInfo.StepProgress = x;
             });
 
-            device.CommandExecuter.Execute(CommandId4.BinaryFlash);
+            device.CommandExecuter.Execute(CommandId.BinaryFlash);
             WaitForUpdateFinish(innerUpdateIProgress);
         }
 
