@@ -152,7 +152,7 @@ namespace PELBEVAN.TD
                 device.ReadTimeout = 900000;
                 // The final command may run long, so the read timeout is raised to 900000 ms (15
                 // minutes) just before it is sent.
-                var commandRequestEnd = new TdCommandRequest(1, (CommandId)9903, string.Empty,this.Bcc);
+                var commandRequestEnd = new TdCommandRequest(1, CommandId.PanaExecuteUpdate, string.Empty,this.Bcc);
                 device.WriteLine(commandRequestEnd.RequestString);
 
                 var response3 = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);
