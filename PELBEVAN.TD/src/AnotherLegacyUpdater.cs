@@ -44,7 +44,7 @@ namespace PELBEVAN.TD
         /// </summary>
         private byte[] MakeUpdateHeader(byte[] data)
         {
-            var sum = (UInt32)Sum4(data);
+            var sum = Sum4(data);
 
             // The header is always built in the 64-byte layout, even when the source file carried
             // a 128-byte header.
@@ -65,7 +65,7 @@ namespace PELBEVAN.TD
                 bw.Write(Encoding.ASCII.GetBytes("0.00r00"));
 
                 bw.Seek(44, SeekOrigin.Begin);
-                bw.Write((Int32)data.Length);
+                bw.Write(data.Length);
 
                 bw.Seek(60, SeekOrigin.Begin);
                 bw.Write(sum);

@@ -112,8 +112,7 @@ namespace PELBEVAN.TD
             {
                 return;
             }
-            var indicatorValue = new YModemData(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), fileName);
-            list.Add(indicatorValue);
+            list.Add(new YModemData(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read), fileName));
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace PELBEVAN.TD
 
         private byte[] MakeUpdateHeader(byte[] data)
         {
-            var sum = (UInt32)Sum4(data);
+            var sum = Sum4(data);
 
             var bytes = new byte[OldHeaderLength]; //64;
 
@@ -60,7 +60,7 @@ namespace PELBEVAN.TD
                 bw.Write(Encoding.ASCII.GetBytes("0.00r00"));
 
                 bw.Seek(44, SeekOrigin.Begin);
-                bw.Write((Int32)data.Length);
+                bw.Write(data.Length);
 
                 bw.Seek(60, SeekOrigin.Begin);
                 bw.Write(sum);

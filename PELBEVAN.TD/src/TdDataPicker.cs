@@ -50,7 +50,7 @@ namespace PELBEVAN.TD
                         var xmodemProgress = new Progress<XModemProgressInfo>(x =>
                         {
                                 Trace.WriteLine($"Progress:{x.Parcent}%");
-                                iProgress.Report((double)x.Parcent / 100);
+                                iProgress.Report(x.Parcent / 100);
                         });
 
                         InitDevice();
