@@ -36,25 +36,23 @@ namespace PELBEVAN.TD
             {
                 try
                 {
-                    var d1 = this.Date.Split('/');
-                    var d2 = this.Time.Split(':');
+                    var dateParts = this.Date.Split('/');
+                    var timeParts = this.Time.Split(':');
 
                     // Parsed with the current culture, unlike the invariant decimals in Parse.
-                    var y = int.Parse(d1[0]);
-                    var m = int.Parse(d1[1]);
-                    var d = int.Parse(d1[2]);
+                    var y = int.Parse(dateParts[0]);
+                    var m = int.Parse(dateParts[1]);
+                    var d = int.Parse(dateParts[2]);
 
-                    var h = int.Parse(d2[0]);
-                    var mm = int.Parse(d2[1]);
-                    var s = int.Parse(d2[2]);
+                    var h = int.Parse(timeParts[0]);
+                    var mm = int.Parse(timeParts[1]);
+                    var s = int.Parse(timeParts[2]);
                     var ms = 0;
 
                     var cal = new GregorianCalendar();
                     var kind = DateTimeKind.Unspecified;
 
-                    var dt = new DateTime(y, m, d, h, mm, s, ms, cal, kind);
-
-                    return dt;
+                    return new DateTime(y, m, d, h, mm, s, ms, cal, kind);
                 }
                 catch (Exception)
                 {
