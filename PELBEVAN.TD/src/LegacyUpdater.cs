@@ -133,17 +133,17 @@ namespace PELBEVAN.TD
                 //////////////////////
                 //Header
 
-                var response1 = this.SendBinaryData(CommandId.PanaHeaderRecieve, headerBytes);
+                var headerResponse = this.SendBinaryData(CommandId.PanaHeaderRecieve, headerBytes);
 
-                Trace.WriteLine(response1.CommandNumber.ToString() + response1.DataString);
+                Trace.WriteLine(headerResponse.CommandNumber.ToString() + headerResponse.DataString);
                 Thread.Sleep(1000);
 
                 //////////////////////
                 //Body
 
-                var response2 = this.SendBinaryData(CommandId.PanaBinaryRecieve, bodyBytes);
+                var bodyResponse = this.SendBinaryData(CommandId.PanaBinaryRecieve, bodyBytes);
 
-                Trace.WriteLine(response2.CommandNumber.ToString() + response2.DataString);
+                Trace.WriteLine(bodyResponse.CommandNumber.ToString() + bodyResponse.DataString);
                 Thread.Sleep(1000);
 
                 //////////////////////
@@ -155,9 +155,9 @@ namespace PELBEVAN.TD
                 var commandRequestEnd = new TdCommandRequest(1, CommandId.PanaExecuteUpdate, string.Empty,this.Bcc);
                 device.WriteLine(commandRequestEnd.RequestString);
 
-                var response3 = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);
+                var endResponse = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);
 
-                Trace.WriteLine(response3.CommandNumber.ToString() + response3.DataString);
+                Trace.WriteLine(endResponse.CommandNumber.ToString() + endResponse.DataString);
             }
             finally
             {
