@@ -92,7 +92,7 @@ namespace PELBEVAN.TD
                 /// <summary>
                 /// Runs a command up to three times, retrying only on response format, checksum or
                 /// NAK errors; any other failure is wrapped at once. The cancellation token is
-                /// passed on but never checked in the shown code.
+                /// passed on but never checked.
                 /// </summary>
                 public TdCommandResponse Execute(CommandId commandNumber, string commandDataString, CancellationToken cancellationToken)
                 {

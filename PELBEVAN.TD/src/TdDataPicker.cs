@@ -107,7 +107,7 @@ namespace PELBEVAN.TD
                 /// </summary>
                 public void SaveToFiles(string folderPath)
                 {
-                        // 画像データ保存
+                        // インジケータ値保存
                         SaveStreamToFile((MemoryStream)(rawIndicatorValues.Stream), folderPath, rawIndicatorValues.Property.Name);
 
                         // Graph files are matched to rows by position, as Load builds both lists
