@@ -41,7 +41,7 @@ namespace PELBEVAN.TD
 
         private byte[] MakeUpdateHeader(byte[] data)
         {
-            var sum = (UInt32)Sum4(data);
+            var sum = Sum4(data);
 
             var bytes = new byte[OldHeaderLength]; //64;
 
@@ -60,7 +60,7 @@ namespace PELBEVAN.TD
                 bw.Write(Encoding.ASCII.GetBytes("0.00r00"));
 
                 bw.Seek(44, SeekOrigin.Begin);
-                bw.Write((Int32)data.Length);
+                bw.Write(data.Length);
 
                 bw.Seek(60, SeekOrigin.Begin);
                 bw.Write(sum);
@@ -72,7 +72,7 @@ namespace PELBEVAN.TD
         /// Sends a command line, waits 500 ms, streams the data in 4096-byte blocks, then blocks
         /// until the device sends its reply line.
         /// </summary>
-        private TdCommandResponse SendBinaryData(CommandId4 commandCode, byte[] data)
+        private TdCommandResponse SendBinaryData(CommandId commandCode, byte[] data)
         {
             device.DiscardInBuffer();
             device.DiscardOutBuffer();
@@ -133,17 +133,17 @@ namespace PELBEVAN.TD
                 //////////////////////
                 //Header
 
-                var response1 = this.SendBinaryData(CommandId4.PanaHeaderRecieve, headerBytes);
+                var headerResponse = this.SendBinaryData(CommandId.PanaHeaderRecieve, headerBytes);
 
-                Trace.WriteLine(response1.CommandNumber.ToString() + response1.DataString);
+                Trace.WriteLine(headerResponse.CommandNumber.ToString() + headerResponse.DataString);
                 Thread.Sleep(1000);
 
                 //////////////////////
                 //Body
 
-                var response2 = this.SendBinaryData(CommandId4.PanaBinaryRecieve, bodyBytes);
+                var bodyResponse = this.SendBinaryData(CommandId.PanaBinaryRecieve, bodyBytes);
 
-                Trace.WriteLine(response2.CommandNumber.ToString() + response2.DataString);
+                Trace.WriteLine(bodyResponse.CommandNumber.ToString() + bodyResponse.DataString);
                 Thread.Sleep(1000);
 
                 //////////////////////
@@ -152,12 +152,12 @@ namespace PELBEVAN.TD
                 device.ReadTimeout = 900000;
                 // The final command may run long, so the read timeout is raised to 900000 ms (15
                 // minutes) just before it is sent.
-                var commandRequestEnd = new TdCommandRequest(1, (CommandId4)9903, string.Empty,this.Bcc);
+                var commandRequestEnd = new TdCommandRequest(1, CommandId.PanaExecuteUpdate, string.Empty,this.Bcc);
                 device.WriteLine(commandRequestEnd.RequestString);
 
-                var response3 = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);
+                var endResponse = new TdCommandResponse(device.ReadLineBytes(), this.Bcc);
 
-                Trace.WriteLine(response3.CommandNumber.ToString() + response3.DataString);
+                Trace.WriteLine(endResponse.CommandNumber.ToString() + endResponse.DataString);
             }
             finally
             {

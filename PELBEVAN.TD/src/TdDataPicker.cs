@@ -50,7 +50,7 @@ namespace PELBEVAN.TD
                         var xmodemProgress = new Progress<XModemProgressInfo>(x =>
                         {
                                 Trace.WriteLine($"Progress:{x.Parcent}%");
-                                iProgress.Report((double)x.Parcent / 100);
+                                iProgress.Report(x.Parcent / 100);
                         });
 
                         InitDevice();
@@ -107,7 +107,7 @@ namespace PELBEVAN.TD
                 /// </summary>
                 public void SaveToFiles(string folderPath)
                 {
-                        // 画像データ保存
+                        // インジケータ値保存
                         SaveStreamToFile((MemoryStream)(rawIndicatorValues.Stream), folderPath, rawIndicatorValues.Property.Name);
 
                         // Graph files are matched to rows by position, as Load builds both lists
