@@ -165,9 +165,9 @@ namespace PELBEVAN.Utilities
                         File.Delete(file);
                         Common.logger.DebugFormat("[ログ:削除] 完了 : File={0}", file);
                     }
-                    catch (Exception xxx)
+                    catch (Exception ex)
                     {
-                        Common.logger.Error("[ログ:削除] 失敗", xxx);
+                        Common.logger.Error("[ログ:削除] 失敗", ex);
                     }
                 }
             }
@@ -218,9 +218,9 @@ namespace PELBEVAN.Utilities
                         File.Delete(file);
                         Common.logger.DebugFormat("[ログ:ZIP圧縮] 完了 : File={0}", file);
                     }
-                    catch (Exception xxx)
+                    catch (Exception ex)
                     {
-                        Common.logger.Error("[ログ:ZIP圧縮] 失敗", xxx);
+                        Common.logger.Error("[ログ:ZIP圧縮] 失敗", ex);
                     }
                 }
             }
