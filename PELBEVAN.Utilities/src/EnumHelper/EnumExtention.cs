@@ -17,7 +17,7 @@ namespace PELBEVAN.Utilities.EnumHelper
 			// Returns null when no attribute matches, and the caller then tries the fallback.
 			if (q.Count() == 0) { return null; }
 
-			return q.Cast<DescriptionAttribute>().First();
+			return q.First();
 		}
 
 
@@ -26,7 +26,6 @@ namespace PELBEVAN.Utilities.EnumHelper
 			FieldInfo field;
 			object[] attributes;
 			DescriptionAttribute attribute;
-			string result;
 
 			// For flag combinations or undefined values, no field has that name, so field is null.
 			field = value.GetType().GetField(value.ToString());
@@ -51,8 +50,7 @@ namespace PELBEVAN.Utilities.EnumHelper
 				}
 			}
 			// Returns null for values that are not defined.
-			result = value.GetType().GetEnumName(value);
-			return result;
+			return value.GetType().GetEnumName(value);
 		}
 
 

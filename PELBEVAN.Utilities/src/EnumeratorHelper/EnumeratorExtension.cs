@@ -15,7 +15,7 @@ namespace PELBEVAN.Utilities.EnumeratorHelper
 			// Consumes the enumerator it is given, so the sequence can only be walked once.
 			while (enumerator.MoveNext())
 			{
-				yield return (T)enumerator.Current;
+				yield return enumerator.Current;
 			}
 		}
 		

@@ -60,7 +60,7 @@ namespace PELBEVAN.Utilities.MathHelper
 
             // The phase is frequency × n / sampling × 2π. For example, 1 Hz at 4 samples gives 0,
             // 1, 0, -1 times the magnification.
-            double result = Math.Sin((double)frequency * this.currentSample++ / sampling * 2.0 * Math.PI) * magnification;
+            double result = Math.Sin(frequency * this.currentSample++ / sampling * 2.0 * Math.PI) * magnification;
             // Clipping limits the output to ±Clipping. A negative Clipping gives the same value
             // every time.
             if (Clipping != null)
