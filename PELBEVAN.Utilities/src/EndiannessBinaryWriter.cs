@@ -14,20 +14,20 @@ namespace PELBEVAN.Utilities
         /// <summary>
         /// Without an explicit byte order, the writer follows the machine's order.
         /// </summary>
-        public EndiannessBinaryWriter(Stream input)
-            : base(input)
+        public EndiannessBinaryWriter(Stream output)
+            : base(output)
         {
             this.endian = BitConverter.IsLittleEndian ? EndiannessBitConverter.Endian.little : EndiannessBitConverter.Endian.big;
         }
 
-        public EndiannessBinaryWriter(Stream input, Encoding encoding)
-            : base(input, encoding)
+        public EndiannessBinaryWriter(Stream output, Encoding encoding)
+            : base(output, encoding)
         {
             this.endian = BitConverter.IsLittleEndian ? EndiannessBitConverter.Endian.little : EndiannessBitConverter.Endian.big;
         }
 
-        public EndiannessBinaryWriter(Stream input, Encoding encoding, bool leaveOpen)
-            : base(input, encoding, leaveOpen)
+        public EndiannessBinaryWriter(Stream output, Encoding encoding, bool leaveOpen)
+            : base(output, encoding, leaveOpen)
         {
             this.endian = BitConverter.IsLittleEndian ? EndiannessBitConverter.Endian.little : EndiannessBitConverter.Endian.big;
         }
@@ -36,20 +36,20 @@ namespace PELBEVAN.Utilities
         /// <summary>
         /// With an explicit order, every overridden numeric Write emits its bytes in that order.
         /// </summary>
-        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream input)
-            : base(input)
+        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream output)
+            : base(output)
         {
             this.endian = endian;
         }
 
-        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream input, Encoding encoding)
-            : base(input, encoding)
+        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream output, Encoding encoding)
+            : base(output, encoding)
         {
             this.endian = endian;
         }
 
-        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream input, Encoding encoding, bool leaveOpen)
-            : base(input, encoding, leaveOpen)
+        public EndiannessBinaryWriter(EndiannessBitConverter.Endian endian, Stream output, Encoding encoding, bool leaveOpen)
+            : base(output, encoding, leaveOpen)
         {
             this.endian = endian;
         }
