@@ -65,7 +65,7 @@ namespace PELBEVAN.Utilities.DateTimeHelper
 
 		private static string GetDateTimeStringFormat(DateNotation dateNotation)
 		{
-			return GetDateStringFormat(dateNotation) + " " + "HH:mm:ss";
+			return GetDateStringFormat(dateNotation) + " " + timeFormat;
 		}
 
 		public static string ToCustomDateString(this DateTime dateTime)
