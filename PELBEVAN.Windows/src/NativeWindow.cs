@@ -498,7 +498,7 @@ namespace PELBEVAN.Windows
 		/// </summary>
 		/// <returns>トップレベルウィンドウのハンドル一覧</returns>
 		[Obsolete]
-		private static IEnumerable<IntPtr> EnumTopLevelWindowHandles0()
+		private static IEnumerable<IntPtr> EnumTopLevelWindowHandlesByEnumWindows()
 		{
 			// Whatever was collected is returned, even if an exception occurred part way, because
 			// exceptions are swallowed below.
@@ -688,8 +688,7 @@ namespace PELBEVAN.Windows
 		{
 			// True for direct children and deeper descendants. False when both arguments are the
 			// same window.
-			bool isChildWindow = NativeWindow.NativeMethods.IsChild(parentWindow.Handle, window.Handle);
-			return isChildWindow;
+			return NativeWindow.NativeMethods.IsChild(parentWindow.Handle, window.Handle);
 		}
 		/// <summary>
 		/// このウィンドウがparentWindowの子ウィンドウであるかを調査する。

@@ -66,7 +66,7 @@ namespace PELBEVAN.Windows
 
 			[DllImport("user32.dll")]
 			[System.Security.SuppressUnmanagedCodeSecurity()]
-			internal static extern uint GetWindowThreadProcessId(IntPtr windowHandle, IntPtr p1);
+			internal static extern uint GetWindowThreadProcessId(IntPtr windowHandle, IntPtr processId);
 
 			[DllImport("user32.dll")]
 			[System.Security.SuppressUnmanagedCodeSecurity()]
