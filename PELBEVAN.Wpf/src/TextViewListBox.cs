@@ -7,20 +7,20 @@ namespace PELBEVAN.Wpf
     /// <summary>
     /// 複数行表示が可能なテキストビュー
     /// </summary>
-    public class TextViewBox0 : ListBox
+    public class TextViewListBox : ListBox
     {
         /// <summary>
-        /// TextViewBox0 静的コンストラクタです
+        /// TextViewListBox 静的コンストラクタです
         /// </summary>
-        static TextViewBox0()
+        static TextViewListBox()
         {
             // Without a matching theme style the control has no default template.
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(TextViewBox0), new FrameworkPropertyMetadata(typeof(TextViewBox0)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(TextViewListBox), new FrameworkPropertyMetadata(typeof(TextViewListBox)));
         }
 
         List<string> textList = new List<string>();
 
-        public TextViewBox0()
+        public TextViewListBox()
         {
             // A List gives no notifications, so the Text setter calls Items.Refresh() explicitly.
             this.ItemsSource = textList;
