@@ -72,7 +72,7 @@ namespace PELBEVAN.Wpf
         /// </summary>
         private int currentMenuId = WM_APP;
         private IntPtr hMenu;
-        private Dictionary<IntPtr, Action> list = new Dictionary<IntPtr, Action>();
+        private Dictionary<IntPtr, Action> menuActions = new Dictionary<IntPtr, Action>();
 
         public SystemMenu(System.Windows.Window window)
         {
@@ -86,9 +86,9 @@ namespace PELBEVAN.Wpf
         private IntPtr Procedure(IntPtr hwnd, int messsage, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             // wParam is the menu ID; IDs this instance did not add pass through unhandled.
-            if (messsage == (int)WindowMessage.WM_SYSCOMMAND && list.ContainsKey(wParam))
+            if (messsage == (int)WindowMessage.WM_SYSCOMMAND && menuActions.ContainsKey(wParam))
             {
-                list[wParam].Invoke();
+                menuActions[wParam].Invoke();
                 handled = true;
             }
 
@@ -106,7 +106,7 @@ namespace PELBEVAN.Wpf
             NativeMethods.AppendMenu(hMenu, MenuFlags.MF_STRING, menuId, menuText);
             // The key is the same int that was passed to AppendMenu, so WM_SYSCOMMAND's wParam
             // matches it exactly.
-            list.Add(new IntPtr(menuId), action);
+            menuActions.Add(new IntPtr(menuId), action);
         }
     }
 }
