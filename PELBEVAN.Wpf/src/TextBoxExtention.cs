@@ -22,9 +22,7 @@ namespace PELBEVAN.Wpf
             }
             else
             {
-                var text = textBox.Text;
-                var length = text.Length;
-                end = length;
+                end = textBox.Text.Length;
             }
             var start = end;
             // A zero-length selection clears any existing selection and leaves only a caret.
