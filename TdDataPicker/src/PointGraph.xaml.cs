@@ -14,7 +14,7 @@ using PELBEVAN.Utilities.MathHelper;
 namespace TdDataPicker
 {
     /// <summary>
-    /// pointgraph.xaml の相互作用ロジック
+    /// PointGraph.xaml の相互作用ロジック
     /// </summary>
     public partial class PointGraph : UserControl
     {

@@ -9,7 +9,7 @@ using Color = System.Drawing.Color;
 namespace TdDataPicker
 {
     /// <summary>
-    /// rangegraph.xaml の相互作用ロジック
+    /// RangeGraph.xaml の相互作用ロジック
     /// </summary>
     public partial class RangeGraph : UserControl
     {

@@ -11,7 +11,7 @@ using PELBEVAN.Wpf;
 namespace TdDataPicker
 {
     /// <summary>
-    /// filetargetview.xaml の相互作用ロジック
+    /// FileTargetView.xaml の相互作用ロジック
     /// </summary>
     public partial class FileTargetView : UserControl
     {
