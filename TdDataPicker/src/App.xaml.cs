@@ -78,11 +78,11 @@ namespace TdDataPicker
 		{
 			get
 			{
-				bool result;
+				bool createdNew;
 				// The mutex is kept in a field so the name stays held while the process runs. Each
 				// read of this property creates a new mutex, so read it once.
-				this.mutex = new Mutex(false, MutexName, out result);
-				return (!result);
+				this.mutex = new Mutex(false, MutexName, out createdNew);
+				return (!createdNew);
 			}
 		}
 
@@ -180,8 +180,7 @@ namespace TdDataPicker
 				)
 				{
 					// One "key,value" line per string resource, sorted by key.
-					var s = $"{pair.Key},\"{pair.Value}\"";
-					writer.WriteLine(s);
+					writer.WriteLine($"{pair.Key},\"{pair.Value}\"");
 				}
 			}
 		}

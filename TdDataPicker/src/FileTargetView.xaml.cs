@@ -56,9 +56,9 @@ namespace TdDataPicker
 
             var handle = new WindowInteropHelper(Window.GetWindow(this)).Handle;
 
-            var folderEx = new FolderSelectDialog(handle);
+            var folderDialog = new FolderSelectDialog(handle);
 
-            var result = folderEx.ShowDialog(message);
+            var result = folderDialog.ShowDialog(message);
 
             if (result == false)
             {
@@ -66,7 +66,7 @@ namespace TdDataPicker
             }
 
 
-            this.Memo.FolderPath = folderEx.SelectedPath;
+            this.Memo.FolderPath = folderDialog.SelectedPath;
 
             return true;
         }

@@ -11,8 +11,8 @@ namespace TdDataPicker
         {
             Number = number;
             // Number 0 stands for "All"; any other number is shown as its decimal text.
-            string temp = number == 0 ? "All" : number.ToString();
-            DisplayName = " " + temp;//左マージンをあける
+            string numberText = number == 0 ? "All" : number.ToString();
+            DisplayName = " " + numberText;//左マージンをあける
         }
 
         public string DisplayName { get; set; }

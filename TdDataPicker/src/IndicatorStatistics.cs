@@ -106,14 +106,14 @@ namespace TdDataPicker
         public static double CalcStandardDeviation(IEnumerable<double> values)
         {
             double average = values.Average();
-            double temp = 0;
-            foreach (double a in values)
+            double sumOfSquares = 0;
+            foreach (double value in values)
             {
-                double b = (a - average);
-                temp += b * b;
+                double deviation = (value - average);
+                sumOfSquares += deviation * deviation;
             }
 
-            return Math.Sqrt(temp / values.Count());
+            return Math.Sqrt(sumOfSquares / values.Count());
         }
     }
 }

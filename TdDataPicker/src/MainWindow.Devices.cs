@@ -402,7 +402,7 @@ namespace TdDataPicker
             if (checkBox == null) {
                 return;
             }
-            OfflineMode = checkBox.IsChecked == true ? true : false;
+            OfflineMode = checkBox.IsChecked == true;
         }
 
     }

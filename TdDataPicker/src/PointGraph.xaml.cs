@@ -159,7 +159,6 @@ namespace TdDataPicker
             var result = (sender as ms.Chart).HitTest(e.X, e.Y);
             if (result.ChartElementType == ms.ChartElementType.DataPoint)
             {
-                var datapoint = result.Object as ms.DataPoint;
                 var index = result.PointIndex;
                 if (result.Series == this.chart.Series[(int)ChartSeries.Point])
                 {

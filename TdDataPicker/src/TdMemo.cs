@@ -105,11 +105,11 @@ namespace TdDataPicker
 				// Only selected rows get a mark, and every row that ties with the extreme gets it.
 				if (IndicatorStatistics.MaxValue.HasValue && one.IsSelected.Value)
 				{
-					max = ((double)one.Value == (double)IndicatorStatistics.MaxValue.Value);
+					max = ((double)one.Value == IndicatorStatistics.MaxValue.Value);
 				}
 				if (IndicatorStatistics.MinValue.HasValue && one.IsSelected.Value)
 				{
-					min = ((double)one.Value == (double)IndicatorStatistics.MinValue.Value);
+					min = ((double)one.Value == IndicatorStatistics.MinValue.Value);
 				}
 				one.IsMaximum.Value = max;
 				one.IsMinimum.Value = min;
