@@ -66,9 +66,8 @@ namespace TdDataPicker
                     return null;
                 }
 
-                var sensorNo = Memo?.TargetSensor;
                 // A new FilterItem is returned on every read, built from the number held in Memo.
-                return new FilterItem(sensorNo.Value);
+                return new FilterItem(Memo.TargetSensor);
             }
             // A null selection is stored as 0. Memo must be set before this setter runs.
             set { Memo.TargetSensor = value?.Number ?? 0; }
@@ -86,8 +85,7 @@ namespace TdDataPicker
                     return null;
                 }
 
-                var SettingNo = Memo?.TargetSetting;
-                return new FilterItem(SettingNo.Value);
+                return new FilterItem(Memo.TargetSetting);
             }
             set { Memo.TargetSetting = value?.Number ?? 0; }
         }
@@ -115,9 +113,6 @@ namespace TdDataPicker
 
             // ファイルの保存を受け付ける
 
-            var firstId = Memo.Indicator.First(x => x.IsSelected.Value).Id;
-            var lastId = Memo.Indicator.Last(x => x.IsSelected.Value).Id;
-
             var dlg = new Microsoft.Win32.SaveFileDialog()
             {
                 Title = Properties.Resources.SaveSelectedIndicatorValue,
@@ -126,14 +121,13 @@ namespace TdDataPicker
                 OverwritePrompt = true
             };
 
-            var fn = default(string);
             // ShowDialog returns a nullable bool, and only an explicit true continues to the save.
             if (dlg.ShowDialog() != true)
             {
                 return;
             }
 
-            fn = dlg.FileName;
+            var fn = dlg.FileName;
 
             // The wait cursor covers only the file write. It is reset in finally whether or not
             // the save fails.

@@ -39,7 +39,7 @@ namespace TdDataPicker {
 
             DetectDevices();
 
-            // ワイヤーフレームのプログレスオブジェクト
+            // タスクバーのプログレスオブジェクト
             progress = new System.Progress<double>(x => {
                 taskBarItemInfo.ProgressValue = x;
             });

@@ -103,8 +103,7 @@ namespace TdDataPicker
                 var lastRow = this.Indicator.LastOrDefault();
                 if (firstRow != null)
                 {
-                    string id0 = $"{firstRow.Id:D5}-{lastRow.Id:D5}";
-                    string id = $"{id0}"; ;
+                    string id = $"{firstRow.Id:D5}-{lastRow.Id:D5}";
                     var value = new TargetInfo(this.IndicatorValues)
                     {
                         Type = DataType.ValueList,
@@ -191,8 +190,6 @@ namespace TdDataPicker
 
             this.Id = graphInfo.Status.Id;
 
-            var date = graphInfo.Status.Date;
-            var time = graphInfo.Status.Time;
             this.DateTime = graphInfo.Status.DateTime;
 
             this.Sensor = graphInfo.Status.Channel;
