@@ -14,7 +14,7 @@ using PELBEVAN.Utilities.MathHelper;
 namespace TdDataPicker
 {
     /// <summary>
-    /// pointgraph.xaml の相互作用ロジック
+    /// PointGraph.xaml の相互作用ロジック
     /// </summary>
     public partial class PointGraph : UserControl
     {
@@ -159,7 +159,6 @@ namespace TdDataPicker
             var result = (sender as ms.Chart).HitTest(e.X, e.Y);
             if (result.ChartElementType == ms.ChartElementType.DataPoint)
             {
-                var datapoint = result.Object as ms.DataPoint;
                 var index = result.PointIndex;
                 if (result.Series == this.chart.Series[(int)ChartSeries.Point])
                 {
